@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+using GALVELIA.Common;
+
+namespace GALVELIA.RulesEngine
+{
+    using CIDictionary = Dictionary<string, IOperationDefinitionType>;
+    using CINameOperationDefinitionType = KeyValuePair<string, IOperationDefinitionType>;
+}
