@@ -344,13 +344,16 @@ namespace GALVELIA.DataProvider.XmlFile
                             long elVersion = serializer.GetVersionNumber(serializer.GetObjectForData(el));
                             long itemVersion = serializer.GetVersionNumber(item);
                             // A version conflict only stops the save when the logger answers
-                            // abort. Elements replaced before that point stay replaced in memory,
-                            // but the return comes before Dirty is set, so they are not written to
-                            // disk by this call. Otherwise the stored item is overwritten anyway.
+                            // abort. Elements replaced before that point are dropped with the
+                            // shared document, so the next load reads the file again. Otherwise
+                            // the stored item is overwritten anyway.
                             if (elVersion > itemVersion)
                             {
                                 if (serializer.Logger(MajorEnum.Error, MinorEnum.ItemVersionConflict, "The Item {0} has been updated by another user", new object[] { serializer.GetExternalID(item).ToString() }) == LoggerResponseEnum.abort)
+                                {
+                                    XmlDocuments.Remove(XmlFileName);
                                     return;
+                                }
                             }
                         }
                         el.ReplaceWith(XElement.Parse(serializer.GetDataForObject(item).ToString()));
