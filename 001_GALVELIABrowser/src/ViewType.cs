@@ -53,7 +53,7 @@ namespace GALVELIA.Browser
                 Directory.CreateDirectory(tmp);
             tmp = Path.Combine(tmp, "CIP4BrowserViews.xml");
             values.Add("XmlFileName", tmp);
-            return ProviderTypesEnum.Xml;
+            return ProviderTypesEnum.XmlFile;
         }
 
         private ProviderTypesEnum GetConnectionValues(Dictionary<string, string> values)

@@ -278,7 +278,7 @@ namespace GALVELIA.Serializer
 			// Only a ProviderKind other than NONE is written, so a NONE value leaves no key in the
 			// document and two items that differ only by one being NONE and the other missing
 			// serialize the same.
-			if (!value.ProviderKind.Equals(GALVELIA.Simple.ProviderTypesEnum.NONE)) 
+			if (!value.ProviderKind.Equals(default(GALVELIA.Simple.ProviderTypesEnum))) 
             {
                 propDoc.Add("ProviderKind", value.ProviderKind.ToString());
 		    }
@@ -545,7 +545,7 @@ namespace GALVELIA.Serializer
 		    }
 
 
-			if (!value.ProviderKind.Equals(GALVELIA.Simple.ProviderTypesEnum.NONE)) 
+			if (!value.ProviderKind.Equals(default(GALVELIA.Simple.ProviderTypesEnum))) 
             {
                 propDoc.Add("ProviderKind", value.ProviderKind.ToString());
 		    }

@@ -354,7 +354,7 @@ namespace GALVELIA.Serializer
 			if (value.ColumnFamily != null) { document.Add("ColumnFamily", (value.ColumnFamily));}
 			if (value.Keyspace != null) { document.Add("Keyspace", (value.Keyspace));}
 			// Enums are stored by name, so renaming an enum member changes the stored text.
-			if (value.ProviderKind != ProviderTypesEnum.Unknown) { document.Add("ProviderKind", value.ProviderKind.ToString());}
+			if (value.ProviderKind != default(ProviderTypesEnum)) { document.Add("ProviderKind", value.ProviderKind.ToString());}
 			if (value.SerializerKind != SerializerKindEnum.Unknown) { document.Add("SerializerKind", value.SerializerKind.ToString());}
 			return document;
 		}

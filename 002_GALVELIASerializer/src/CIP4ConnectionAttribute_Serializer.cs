@@ -534,7 +534,7 @@ namespace GALVELIA.Serializer
 
             // Uninitialized values are left out of the document, so a value read back without the
             // element keeps the type's own default.
-            if (value.ProviderKind != ProviderTypesEnum.Uninitialized)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 // Enums are stored by name, not by number. Renaming an enum member breaks reading
                 // of existing documents, while reordering members does not.

@@ -323,7 +323,7 @@ namespace GALVELIA.Serializer
                     returnDocument.Add("Port", value.Port);
                 }
 
-                if (value.ProviderKind != Simple.ProviderTypesEnum.DefaultProvider) 
+                if (value.ProviderKind != default(Simple.ProviderTypesEnum)) 
                 {
                     returnDocument.Add("ProviderKind", value.ProviderKind.ToString());
                 }

@@ -361,7 +361,7 @@ namespace GALVELIA.Serializer
 			if (value.Database != null) { document.Add("Database", (value.Database));}
 			if (value.Port != 0) { document.Add("Port", (value.Port));}
 			// Enums are stored by name, so renaming an enum member changes the stored text.
-			if (value.ProviderKind != ProviderTypesEnum.Unknown) { document.Add("ProviderKind", value.ProviderKind.ToString());}
+			if (value.ProviderKind != default(ProviderTypesEnum)) { document.Add("ProviderKind", value.ProviderKind.ToString());}
 			if (value.SerializerKind != SerializerKindEnum.Unknown) { document.Add("SerializerKind", value.SerializerKind.ToString());}
 			if (value.Server != null) { document.Add("Server", (value.Server));}
 			return document;

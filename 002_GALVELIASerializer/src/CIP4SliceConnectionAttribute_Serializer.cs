@@ -279,7 +279,7 @@ namespace GALVELIA.Serializer
 			
 			// ALL counts as unset and is not written, so it cannot be told apart from a missing
 			// field.
-			if (value.ProviderKind != ProviderTypesEnum.ALL)
+			if (value.ProviderKind != default(ProviderTypesEnum))
 			{
 				bdoc.Add("ProviderKind", value.ProviderKind.ToString());
 			}

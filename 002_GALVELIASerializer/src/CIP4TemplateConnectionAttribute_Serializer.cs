@@ -235,7 +235,7 @@ namespace GALVELIA.Serializer
 			}
 			// Enum values equal to the unknown member are left out of the document, so a reader
 			// that finds the key missing should treat it as that unknown value.
-			if (value.ProviderKind != ProviderTypesEnum.UnknownProviderType)
+			if (value.ProviderKind != default(ProviderTypesEnum))
 			
 			{
 				propDoc.Add("ProviderKind", value.ProviderKind.ToString());

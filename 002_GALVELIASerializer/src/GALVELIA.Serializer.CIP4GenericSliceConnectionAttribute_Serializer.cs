@@ -221,7 +221,7 @@ namespace GALVELIA.Serializer
                 propDoc.Add("BasketIndex", value.BasketIndex);
             }
             // Enums are stored by name, and NONE is left out entirely.
-            if (value.ProviderKind != ProviderTypesEnum.NONE)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 propDoc.Add("ProviderKind", value.ProviderKind.ToString());
             }

@@ -192,7 +192,7 @@ namespace GALVELIA.Serializer
 			// ProviderKind is left out when it equals Standard, so a reader must treat a missing
 			// ProviderKind element as Standard. For example, base settings with both defaults
 			// serialize to an empty CIP4ConnectionAttribute element.
-			if (value.ProviderKind != GALVELIA.Simple.ProviderTypesEnum.Standard) {
+			if (value.ProviderKind != default(GALVELIA.Simple.ProviderTypesEnum)) {
 				xwrtr.WriteStartElement("ProviderKind");
 				System.String ustrProviderKind = value.ProviderKind.ToString();
 				// The enum is wrapped in an element named for its type and written by name, so

@@ -152,7 +152,7 @@ namespace GALVELIA.Serializer
             // values serialize identically.
             if (value.Basket != null) { xwrtr.WriteStartElement("Basket"); xwrtr.WriteElementString("String", value.Basket); xwrtr.WriteEndElement(); }
             if (value.BasketIndex != null) { xwrtr.WriteStartElement("BasketIndex"); xwrtr.WriteElementString("String", value.BasketIndex); xwrtr.WriteEndElement(); }
-            if (value.ProviderKind != GALVELIA.Simple.ProviderTypesEnum.NotDefined) { xwrtr.WriteStartElement("ProviderKind"); xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString()); xwrtr.WriteEndElement(); }
+            if (value.ProviderKind != default(GALVELIA.Simple.ProviderTypesEnum)) { xwrtr.WriteStartElement("ProviderKind"); xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString()); xwrtr.WriteEndElement(); }
             if (value.SerializerKind != GALVELIA.Common.SerializerKindEnum.NotDefined) { xwrtr.WriteStartElement("SerializerKind"); xwrtr.WriteElementString("SerializerKindEnum", value.SerializerKind.ToString()); xwrtr.WriteEndElement(); }
        
             xwrtr.WriteEndElement();

@@ -140,7 +140,7 @@ namespace GALVELIA.Serializer
 			
  			// Unknown enum values are omitted, so an item with both Unknown serializes to an empty
  			// root element.
- 			if(value.ProviderKind != ProviderTypesEnum.Unknown)
+ 			if(value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind");
                 xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString());

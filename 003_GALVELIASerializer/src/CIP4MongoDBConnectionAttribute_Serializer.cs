@@ -197,7 +197,7 @@ namespace GALVELIA.Serializer
                 xwrtr.WriteElementString("Int32", value.Port.ToString());
                 xwrtr.WriteEndElement();
             }
- 			if(value.ProviderKind != ProviderTypesEnum.Unknown)
+ 			if(value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind");
                 xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString());

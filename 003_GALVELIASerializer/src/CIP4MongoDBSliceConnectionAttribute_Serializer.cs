@@ -170,7 +170,7 @@ namespace GALVELIA.Serializer
             if (value.Database != null) { xwrtr.WriteStartElement("Database"); xwrtr.WriteElementString("String", value.Database); xwrtr.WriteEndElement(); }
             // A Port of zero is left out, so zero and absent serialize the same way.
             if (value.Port != 0) { xwrtr.WriteStartElement("Port"); xwrtr.WriteElementString("Int32", value.Port.ToString()); xwrtr.WriteEndElement(); }
-            if (value.ProviderKind != GALVELIA.Simple.ProviderTypesEnum.NotDefined) { xwrtr.WriteStartElement("ProviderKind"); xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString()); xwrtr.WriteEndElement(); }
+            if (value.ProviderKind != default(GALVELIA.Simple.ProviderTypesEnum)) { xwrtr.WriteStartElement("ProviderKind"); xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString()); xwrtr.WriteEndElement(); }
             if (value.SerializerKind != GALVELIA.Common.SerializerKindEnum.NotDefined) { xwrtr.WriteStartElement("SerializerKind"); xwrtr.WriteElementString("SerializerKindEnum", value.SerializerKind.ToString()); xwrtr.WriteEndElement(); }
             if (value.Server != null) { xwrtr.WriteStartElement("Server"); xwrtr.WriteElementString("String", value.Server); xwrtr.WriteEndElement(); }
        

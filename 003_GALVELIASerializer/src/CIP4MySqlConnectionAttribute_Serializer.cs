@@ -228,7 +228,7 @@ namespace GALVELIA.Serializer
                 }
                 xwrtr.WriteEndElement();
             }
-            if (value.ProviderKind != ProviderTypesEnum.ODBC)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind");
                 {

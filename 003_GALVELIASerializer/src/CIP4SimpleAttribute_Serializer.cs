@@ -295,7 +295,7 @@ namespace GALVELIA.Serializer
             // SerializerKind only when it differs from CIP4XmlSerializer. If the default that a
             // new instance starts with ever changes, these comparisons must change with it, or
             // non-default values will be dropped from the output.
-            if (value.ProviderKind != ProviderTypesEnum.CIP4FileProvider)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind"); // Property Start
 
@@ -608,7 +608,7 @@ namespace GALVELIA.Serializer
                 xwrtr.WriteEndElement(); // PropertyEnd
             }
 
-            if (value.ProviderKind != ProviderTypesEnum.CIP4FileProvider)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind"); // Property Start
 
@@ -930,7 +930,7 @@ namespace GALVELIA.Serializer
                 xwrtr.WriteEndElement(); // PropertyEnd
             }
 
-            if (value.ProviderKind != ProviderTypesEnum.CIP4FileProvider)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind"); // Property Start
 

@@ -267,7 +267,7 @@ namespace GALVELIA.Serializer
             }
             // ODBC is left out because it is treated as the default value. A reader that misses
             // ProviderKind should take ODBC.
-            if (value.ProviderKind != ProviderTypesEnum.ODBC)
+            if (value.ProviderKind != default(ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind");
                 {

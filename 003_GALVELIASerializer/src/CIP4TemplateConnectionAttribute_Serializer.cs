@@ -309,7 +309,7 @@ namespace GALVELIA.Serializer
 
             // The unknown kind is treated as unset and left out of the XML, so an absent
             // ProviderKind element stands for unknown.
-            if (value.ProviderKind != GALVELIA.Simple.ProviderTypesEnum.unknown)
+            if (value.ProviderKind != default(GALVELIA.Simple.ProviderTypesEnum))
             {
                 xwrtr.WriteStartElement("ProviderKind");
                 xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString());

@@ -128,7 +128,7 @@ namespace GALVELIA.Installer
                     case ProviderTypesEnum.File:
                         ConnectionForFile();
                         break;
-                    case ProviderTypesEnum.Xml:
+                    case ProviderTypesEnum.XmlFile:
                         ConnectionForXmlFile();
                         break;
                     case ProviderTypesEnum.Sql:

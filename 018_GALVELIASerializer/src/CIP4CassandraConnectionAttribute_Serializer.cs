@@ -179,7 +179,7 @@ namespace GALVELIA.Serializer
       }
 
       // An _undefined enum value is left out, just as a null string is.
-      if (((CIP4ConnectionAttribute)value).ProviderKind != ProviderTypesEnum._undefined)
+      if (((CIP4ConnectionAttribute)value).ProviderKind != default(ProviderTypesEnum))
       {
         xwrtr.WriteStartElement("ProviderKind");
         xwrtr.WriteElementString("ProviderTypesEnum", ((CIP4ConnectionAttribute)value).ProviderKind.ToString());

@@ -139,7 +139,7 @@ namespace GALVELIA.Serializer
 
       // Members at _undefined are left out, so an instance with both unset writes an empty
       // element.
-      if (((CIP4ConnectionAttribute)value).ProviderKind != ProviderTypesEnum._undefined)
+      if (((CIP4ConnectionAttribute)value).ProviderKind != default(ProviderTypesEnum))
       {
         xwrtr.WriteStartElement("ProviderKind");
         xwrtr.WriteElementString("ProviderTypesEnum", ((CIP4ConnectionAttribute)value).ProviderKind.ToString());

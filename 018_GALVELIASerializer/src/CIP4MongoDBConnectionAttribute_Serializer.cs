@@ -188,7 +188,7 @@ namespace GALVELIA.Serializer
       }
 
       // Enum members at _undefined are omitted.
-      if (((CIP4ConnectionAttribute)value).ProviderKind != ProviderTypesEnum._undefined)
+      if (((CIP4ConnectionAttribute)value).ProviderKind != default(ProviderTypesEnum))
       {
         xwrtr.WriteStartElement("ProviderKind");
         xwrtr.WriteElementString("ProviderTypesEnum", ((CIP4ConnectionAttribute)value).ProviderKind.ToString());

@@ -107,7 +107,7 @@ namespace GALVELIA.Serializer {
 				xwrtr.WriteElementString("String", value.Connection);
                 xwrtr.WriteEndElement();
 			}
-			if(value.ProviderKind != GALVELIA.Simple.ProviderTypesEnum.None) {
+			if(value.ProviderKind != default(GALVELIA.Simple.ProviderTypesEnum)) {
 				xwrtr.WriteStartElement("ProviderKind"); 
 				xwrtr.WriteElementString("ProviderTypesEnum", value.ProviderKind.ToString());
                 xwrtr.WriteEndElement();

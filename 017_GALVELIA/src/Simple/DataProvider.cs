@@ -13,7 +13,6 @@ using System.Linq;
 using GALVELIA.Item;
 using GALVELIA.RulesEngine;
 
-using System.Management;
 using System.Threading;
 
 #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using GALVELIA.Utils;
 using GALVELIA.RulesEngine;
 
 using GALVELIA.Common;

@@ -1,5 +1,4 @@
 using System;
-using System.Management;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;

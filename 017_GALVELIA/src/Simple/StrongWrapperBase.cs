@@ -4,7 +4,6 @@ using GALVELIA.Common;
 using GALVELIA.Serializer;
 using GALVELIA.RulesEngine;
 using GALVELIA.Item;
-using GALVELIA.Utils;
 
 namespace GALVELIA.Simple
 {
