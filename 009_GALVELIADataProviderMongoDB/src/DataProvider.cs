@@ -901,7 +901,7 @@ namespace GALVELIA.DataProvider.MongoDB
         /// </summary>
         private static BooleanExpressionType TransformSOME(BooleanExpressionType selectionExpression)
         {
-            if (selectionExpression.ExpressionOperator != BooleanOperatorsEnum.Some) return selectionExpression;
+            if (selectionExpression.ExpressionOperator != BooleanOperatorsEnum.SOME) return selectionExpression;
             var setAtom = (SetAtomType)selectionExpression.Operands[0];
             var expr = ((BooleanExpressionType)selectionExpression.Operands[1]);
             var newExpr = new BooleanExpressionType();
@@ -947,40 +947,40 @@ namespace GALVELIA.DataProvider.MongoDB
          
             switch (selectionExpression.ExpressionOperator)
             {
-                case BooleanOperatorsEnum.Equals:
+                case BooleanOperatorsEnum.EQL:
                     jsonQuery.Add(path, BsonValue.Create(GetLiteralValue(literal)));
                     break;
-                case BooleanOperatorsEnum.NotEquals:
+                case BooleanOperatorsEnum.NEQ:
                     jsonQuery.Add(path, new BsonDocument("$ne", BsonValue.Create(GetLiteralValue(literal))));
                     break;
-                // Prior and Later are stated from the named value's viewpoint. With the name
-                // first, "name PriorOrEqual 5" becomes $gte 5, and swapping the operands flips it
+                // The comparisons are stated from the first operand's viewpoint. With the name
+                // first, "name GEQ 5" becomes $gte 5, and swapping the operands flips it
                 // to $lte.
-                case BooleanOperatorsEnum.PriorOrEqual:
+                case BooleanOperatorsEnum.GEQ:
                     if (named == selectionExpression.Operands[0])
                         jsonQuery.Add(path, new BsonDocument("$gte", BsonValue.Create(GetLiteralValue(literal))));
                     else
                         jsonQuery.Add(path, new BsonDocument("$lte", BsonValue.Create(GetLiteralValue(literal))));
                     break;
-                case BooleanOperatorsEnum.Prior:
+                case BooleanOperatorsEnum.GTR:
                     if (named == selectionExpression.Operands[0])
                         jsonQuery.Add(path, new BsonDocument("$gt", BsonValue.Create(GetLiteralValue(literal))));
                     else
                         jsonQuery.Add(path, new BsonDocument("$lt", BsonValue.Create(GetLiteralValue(literal))));
                     break;
-                case BooleanOperatorsEnum.LaterOrEqual:
+                case BooleanOperatorsEnum.LEQ:
                     if (named == selectionExpression.Operands[0])
                         jsonQuery.Add(path, new BsonDocument("$lte", BsonValue.Create(GetLiteralValue(literal))));
                     else
                         jsonQuery.Add(path, new BsonDocument("$gte", BsonValue.Create(GetLiteralValue(literal))));
                     break;
-                case BooleanOperatorsEnum.Later:
+                case BooleanOperatorsEnum.LSS:
                     if (named == selectionExpression.Operands[0])
                         jsonQuery.Add(path, new BsonDocument("$lt", BsonValue.Create(GetLiteralValue(literal))));
                     else
                         jsonQuery.Add(path, new BsonDocument("$gt", BsonValue.Create(GetLiteralValue(literal))));
                     break;
-                case BooleanOperatorsEnum.StartsWith:
+                case BooleanOperatorsEnum.STARTSWITH:
                     if (named != selectionExpression.Operands[0])
                     {
                         LoggerWrapper(MajorEnum.Error, MinorEnum.Parameter, "Invalid boolean expression. startswith operator must have a named value as it's first parameter: {0}", new object[] { selectionExpression.ToString() }, logger);
@@ -991,7 +991,7 @@ namespace GALVELIA.DataProvider.MongoDB
                     var bson=new BsonDocument("$regex", "^" + Regex.Escape(string.Format("{0}", GetLiteralValue(literal))));
                     jsonQuery.Add(path, bson);
                     break;
-                case BooleanOperatorsEnum.Contains:
+                case BooleanOperatorsEnum.CONTAINS:
                     if (named != selectionExpression.Operands[0])
                     {
                         LoggerWrapper(MajorEnum.Error, MinorEnum.Parameter, "Invalid boolean expression. Contains operator must have a named value as it's first parameter: {0}", new object[] { selectionExpression.ToString() }, logger);
@@ -1010,13 +1010,13 @@ namespace GALVELIA.DataProvider.MongoDB
         private BsonDocument BuildQuery(BsonDocument jsonQuery, BooleanAtomType selectionExpression, CollectionType collection, ISerializerType serializer, LoggerDelegate logger)
         {
 
-            if (selectionExpression.AtomSource == AtomSourceEnum.PropertyReference) // boolean property has no expression
+            if (selectionExpression.AtomSource == AtomSourceEnum.namedValue) // boolean property has no expression
             {
                 string path = JsonTypedPath(selectionExpression.AtomName, collection);
                 // The boolean property is compared with the string "true", not the BSON boolean.
                 jsonQuery.Add(serializer.GetSerializeAsName(path), "true");
             }
-            else if (selectionExpression.AtomSource == AtomSourceEnum.Constant)
+            else if (selectionExpression.AtomSource == AtomSourceEnum.literal)
             {
                 // A constant false adds a field named "false" equal to "true", which no document
                 // should have, so nothing matches. A constant true adds nothing.

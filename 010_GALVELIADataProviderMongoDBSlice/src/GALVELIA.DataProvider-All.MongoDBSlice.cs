@@ -619,7 +619,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 // case.
                 if (operand.IsNamedValue && ((AtomType)operand).AtomName == "ExternalID")
                 {
-                    if (!(((BooleanExpressionType)selectionExpression).ExpressionOperator == BooleanOperatorsEnum.Eql))
+                    if (!(((BooleanExpressionType)selectionExpression).ExpressionOperator == BooleanOperatorsEnum.EQL))
                         throw new ArgumentException("Cannot use anything other than eql with externalid in a slice provider");
 
                     return null;
@@ -849,11 +849,11 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 // the item is a literal representing the operator
                 if (item is LogicalOperatorsEnum)
                 {
-                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.Or)
+                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.OR)
                         query.Add("$or",expressions);
-                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.Not)
+                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.NOT)
                         query.Add("$not",expressions);
-                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.And)
+                    if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.AND)
                     {
                         // And merges clauses into one document; two clauses on the same field
                         // would make Add throw on the duplicate name.
@@ -897,7 +897,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
         {
             // Every nested operand must use the same operator as its parent, so only flat chains
             // like a AND b AND c linearize.
-            if (op != LogicalOperatorsEnum.Not)
+            if (op != LogicalOperatorsEnum.NOT)
             {
                 if (lExpression is LogicalExpressionType)
                 {
@@ -917,7 +917,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
             }
             else
             {
-                if (op == LogicalOperatorsEnum.Not)
+                if (op == LogicalOperatorsEnum.NOT)
                 {
                     // A negated expression is wrapped by its inner operator and the Not operator.
                     expression.Add(((LogicalExpressionType) lExpression).ExpressionOperator);
@@ -981,38 +981,38 @@ namespace GALVELIA.DataProvider.MongoDBSlice
             
             switch (selectionExpression.ExpressionOperator)
             {
-                case BooleanOperatorsEnum.Eql:
+                case BooleanOperatorsEnum.EQL:
                     jsonQuery.Add(jsonPath, BsonValue.Create(GetLiteralValue(operand2)));
                     break;
-                case BooleanOperatorsEnum.Neq:
+                case BooleanOperatorsEnum.NEQ:
                     jsonQuery.Add(jsonPath, new BsonDocument("$ne", BsonValue.Create(GetLiteralValue(operand2))));
                     break;
-                case BooleanOperatorsEnum.GreaterThanEql:
+                case BooleanOperatorsEnum.GEQ:
                     // "5 >= x" is written as x <= 5.
                     if (operand1 == ((BooleanExpressionType)selectionExpression).Operands[0])
                         jsonQuery.Add(jsonPath, new BsonDocument("$gte", BsonValue.Create(GetLiteralValue(operand2))));
                     else
                         jsonQuery.Add(jsonPath, new BsonDocument("$lte", BsonValue.Create(GetLiteralValue(operand2))));
                     break;
-                case BooleanOperatorsEnum.GreaterThan:
+                case BooleanOperatorsEnum.GTR:
                     if (operand1 == ((BooleanExpressionType)selectionExpression).Operands[0])
                         jsonQuery.Add(jsonPath, new BsonDocument("$gt", BsonValue.Create(GetLiteralValue(operand2))));
                     else
                         jsonQuery.Add(jsonPath, new BsonDocument("$lt", BsonValue.Create(GetLiteralValue(operand2))));
                     break;
-                case BooleanOperatorsEnum.LessThanEql:
+                case BooleanOperatorsEnum.LEQ:
                     if (operand1 == ((BooleanExpressionType) selectionExpression).Operands[0])
                         jsonQuery.Add(jsonPath, new BsonDocument("$lte", BsonValue.Create(GetLiteralValue(operand2))));
                     else
                         jsonQuery.Add(jsonPath, new BsonDocument("$gte", BsonValue.Create(GetLiteralValue(operand2))));
                     break;
-                case BooleanOperatorsEnum.LessThan:
+                case BooleanOperatorsEnum.LSS:
                     if (operand1 == ((BooleanExpressionType) selectionExpression).Operands[0])
                         jsonQuery.Add(jsonPath, new BsonDocument("$lt", BsonValue.Create(GetLiteralValue(operand2))));
                     else
                         jsonQuery.Add(jsonPath, new BsonDocument("$gt", BsonValue.Create(GetLiteralValue(operand2))));
                     break;
-                case BooleanOperatorsEnum.StartsWith:
+                case BooleanOperatorsEnum.STARTSWITH:
                     // this is indexable - regexes beginning with ^ are optimized to self index
                      if (operand1 != ((BooleanExpressionType)selectionExpression).Operands[0])
                     {
@@ -1024,7 +1024,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                     var startsWith = new BsonDocument("$regex", "^" + Regex.Escape(string.Format("{0}", GetLiteralValue(operand2))));
                     jsonQuery.Add(jsonPath, startsWith);
                     break;
-                case BooleanOperatorsEnum.Contains:
+                case BooleanOperatorsEnum.CONTAINS:
                     // this is NOT indexable
                     if (operand1 != ((BooleanExpressionType)selectionExpression).Operands[0])
                     {
@@ -1041,13 +1041,13 @@ namespace GALVELIA.DataProvider.MongoDBSlice
 
         private BsonDocument BuildQuery(BsonDocument jsonQuery, BooleanAtomType selectionExpression, CollectionType collection, ISerializerType serializer, LoggerDelegate logger)
         {
-            if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.Property)
+            if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.namedValue)
             {
                 string jsonPath = JsonTypedPath(((AtomType)selectionExpression).AtomName,collection);
                 // A property atom is compared with the string "true", not the boolean true.
                 jsonQuery.Add(serializer.GetSerializeAsName(jsonPath),"true");
             }
-            else if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.Literal)
+            else if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.literal)
             {
                 // A literal false adds a clause on a field named "false"; a literal true adds
                 // nothing.

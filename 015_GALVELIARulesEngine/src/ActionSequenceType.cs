@@ -81,14 +81,14 @@ namespace GALVELIA.RulesEngine
             //
             XElement origin = node.Element(XName.Get("Origin", RuleXmlNS));
             // Only the exact text of FromCurrentType selects it. Any other Origin text, including
-            // a misspelling, falls to FromOutsideWorld.
+            // a misspelling, falls to FromPropertyType.
             if (origin != null)
-                Origin = (origin.Value == ActionOriginType.FromCurrentType.ToString()) ? ActionOriginType.FromCurrentType : ActionOriginType.FromOutsideWorld;
+                Origin = (origin.Value == ActionOriginType.FromCurrentType.ToString()) ? ActionOriginType.FromCurrentType : ActionOriginType.FromPropertyType;
 
             //
             // Resolve the usage 
             //
-            XAttribute usage = node.Attribute(XName.Get("Usage", RuleXmlNS));
+            XAttribute usage = node.Attribute("Usage");
 
             if (usage != null)
                 Usage = ActionUsageEnumFromString(usage.Value);
@@ -191,16 +191,16 @@ namespace GALVELIA.RulesEngine
                 xwrtr.WriteAttributeString("xmlns", RuleXmlNS);
             }
 
-            if (Origin != null)
-            {
-                xwrtr.WriteElementString("Origin", Origin.ToString());
-            }
-
             // Input is left unwritten, so reading back a sequence with no Usage attribute must
             // yield Input for a faithful round trip.
             if (Usage != null && Usage != ActionUsageEnum.Input)
             {
                 xwrtr.WriteAttributeString("Usage", Usage.ToString());
+            }
+
+            if (Origin != null)
+            {
+                xwrtr.WriteElementString("Origin", Origin.ToString());
             }
 
             if (!string.IsNullOrEmpty(Description))

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml;
+using GALVELIA.Common;
 
 namespace GALVELIA.RulesEngine
 {
@@ -140,12 +141,12 @@ namespace GALVELIA.RulesEngine
 
 			XElement n = cNode.Element(XName.Get("Origin", RuleXmlNS));
 			if (n != null)
-				Origin = (n.Value == "FromCurrentType") ? ActionOriginType.FromCurrentType : ActionOriginType.FromParent;
+				Origin = (n.Value == "FromCurrentType") ? ActionOriginType.FromCurrentType : ActionOriginType.FromPropertyType;
 			// The attribute is read after the element, so when both are present the attribute
-			// wins. Any value other than "FromCurrentType" maps to FromParent.
+			// wins. Any value other than "FromCurrentType" maps to FromPropertyType.
 			XAttribute na = cNode.Attribute(XName.Get("Origin"));
 			if (na != null)
-				Origin = (na.Value == "FromCurrentType") ? ActionOriginType.FromCurrentType : ActionOriginType.FromParent;
+				Origin = (na.Value == "FromCurrentType") ? ActionOriginType.FromCurrentType : ActionOriginType.FromPropertyType;
 
 			XAttribute tn = cNode.Attribute(XName.Get("Usage"));
 			if (tn != null)
@@ -196,22 +197,22 @@ namespace GALVELIA.RulesEngine
 					break;
 				case ActionOperatorEnum.ADDMESSAGE:
 					{
-						// Positions are 0 organization, 1 message text and 2 severity; 3 to 6 are
-						// optional and become an empty string when absent. With four parameters,
-						// classAtt, idAtt and idValAtt are empty. Anything past index 6 is not
-						// read here, and Check rejects more than seven.
+						// Positions are those of ADDMESSAGE and of the Polish form: 0 message ID,
+						// 1 organization domain, 2 severity, 3 message; 3 to 6 are optional and
+						// become an empty string when absent. Anything past index 6 is not read
+						// here, and Check rejects more than seven.
 						if (Parameters.Count < 3)
 							throw new ArgumentException(string.Format("{0} requires at least three parameters", ToString()));
 
-						string org = Convert.ToString(Parameters[0].Evaluate(data));
-						string msgText = Convert.ToString(Parameters[1].Evaluate(data));
+						string messageID = Convert.ToString(Parameters[0].Evaluate(data));
+						string domain = Convert.ToString(Parameters[1].Evaluate(data));
 						string severity = Convert.ToString(Parameters[2].Evaluate(data));
-						string jmfNode = (Parameters.Count > 3) ? Convert.ToString(Parameters[3].Evaluate(data)) : string.Empty;
-						string classAtt = (Parameters.Count > 4) ? Convert.ToString(Parameters[4].Evaluate(data)) : string.Empty;
-						string idAtt = (Parameters.Count > 5) ? Convert.ToString(Parameters[5].Evaluate(data)) : string.Empty;
-						string idValAtt = (Parameters.Count > 6) ? Convert.ToString(Parameters[6].Evaluate(data)) : string.Empty;
+						string message = (Parameters.Count > 3) ? Convert.ToString(Parameters[3].Evaluate(data)) : string.Empty;
+						string parameter1 = (Parameters.Count > 4) ? Convert.ToString(Parameters[4].Evaluate(data)) : string.Empty;
+						string parameter2 = (Parameters.Count > 5) ? Convert.ToString(Parameters[5].Evaluate(data)) : string.Empty;
+						string parameter3 = (Parameters.Count > 6) ? Convert.ToString(Parameters[6].Evaluate(data)) : string.Empty;
 
-						data.Operations.ADDMESSAGE(org, msgText, severity, jmfNode, classAtt, idAtt, idValAtt);
+						data.Operations.ADDMESSAGE(messageID, domain, severity, message, parameter1, parameter2, parameter3);
 						break;
 					}
 				case ActionOperatorEnum.ADDITEMMESSAGE:
@@ -251,8 +252,9 @@ namespace GALVELIA.RulesEngine
 			if (Left == null)
 			{
 				data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The Left operand is missing", ToString());
+				bRet = false;
 			}
-			else if ((Left is ExpressionType || ((AtomType)Left).AtomSource == AtomSourceEnum.Constant) && ActionOperator != ActionOperatorEnum.RUN && ActionOperator != ActionOperatorEnum.ADDPROPERTYMESSAGE && ActionOperator != ActionOperatorEnum.ADDITEMMESSAGE && ActionOperator != ActionOperatorEnum.ADDMESSAGE)
+			else if ((Left is ExpressionType || ((AtomType)Left).AtomSource == AtomSourceEnum.literal) && ActionOperator != ActionOperatorEnum.RUN && ActionOperator != ActionOperatorEnum.ADDPROPERTYMESSAGE && ActionOperator != ActionOperatorEnum.ADDITEMMESSAGE && ActionOperator != ActionOperatorEnum.ADDMESSAGE)
 			{
 				data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The Left operand of a {0} cannot be a literal or an expression", new object[] { ActionOperator.ToString(), ToString() });
 				bRet = false;
@@ -279,17 +281,17 @@ namespace GALVELIA.RulesEngine
 					// later operands are not reported until this one is supplied.
 					if (Left == null)
 					{
-						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The organization parameter is missing - it should contain a severity value 'Error', 'Warning' or 'Informational'", ToString());
+						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The message id parameter is missing", ToString());
 						return false;
 					}
 					if (Right == null)
 					{
-						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The message id parameter is missing - it should contain a message", ToString());
+						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The organization domain parameter is missing", ToString());
 						return false;
 					}
 					if (Other == null)
 					{
-						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The severity parameter is missing - it should contain a message", ToString());
+						data.Logger(GALVELIA.Common.MajorEnum.Error, GALVELIA.Common.MinorEnum.InvalidData, "The severity parameter is missing - it should contain a severity value 'Error', 'Warning' or 'Informational'", ToString());
 						return false;
 					}
 					// Seven is the most positions Execute reads for ADDMESSAGE.

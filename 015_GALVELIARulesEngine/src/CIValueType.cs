@@ -36,6 +36,7 @@ namespace GALVELIA.RulesEngine
             else if (element.Name == XName.Get("BooleanExpression", RuleXmlNS)) return new BooleanExpressionType(element);
             else if (element.Name == XName.Get("LogicalExpression", RuleXmlNS)) return new LogicalExpressionType(element);
             else if (element.Name == XName.Get("StringExpression", RuleXmlNS)) return new StringExpressionType(element);
+            else if (element.Name == XName.Get("dateTimeExpression", RuleXmlNS)) return new DateTimeExpressionType(element);
             else if (element.Name == XName.Get("IntegerAtom", RuleXmlNS)) return new IntegerAtomType(element);
             else if (element.Name == XName.Get("DecimalAtom", RuleXmlNS)) return new DecimalAtomType(element);
             else if (element.Name == XName.Get("FloatAtom", RuleXmlNS)) return new FloatAtomType(element);

@@ -163,12 +163,12 @@ namespace GALVELIA.RulesEngine
             // Origin
             XElement oNode = caNode.Element(XName.Get("Origin", RuleXmlNS));
             // Any Origin text other than FromCurrentType's name, including an unknown value, is
-            // read as FromSourceObject.
+            // read as FromPropertyType.
             if (oNode != null)
-                Origin = (oNode.Value == ActionOriginType.FromCurrentType.ToString()) ? ActionOriginType.FromCurrentType : ActionOriginType.FromSourceObject;
+                Origin = (oNode.Value == ActionOriginType.FromCurrentType.ToString()) ? ActionOriginType.FromCurrentType : ActionOriginType.FromPropertyType;
 
             // Usage
-            XAttribute usageAttr = caNode.Attribute(XName.Get("Usage", RuleXmlNS));
+            XAttribute usageAttr = caNode.Attribute("Usage");
             if (usageAttr != null)
                 Usage = ActionUsageEnumFromString(usageAttr.Value);
 
@@ -303,14 +303,11 @@ namespace GALVELIA.RulesEngine
                 xwrtr.WriteAttributeString("xmlns", RuleXmlNS);
             }
 
+            if (Usage != null && Usage != ActionUsageEnum.NotUsed)
+                xwrtr.WriteAttributeString("Usage", Usage.ToString());
 
             if (Origin != null)
                 xwrtr.WriteElementString("Origin", Origin.ToString());
-
-            // Usage goes out as an attribute after Origin has already been written as a child
-            // element.
-            if (Usage != null && Usage != ActionUsageEnum.NotUsed)
-                xwrtr.WriteAttributeString("Usage", Usage.ToString());
 
             if (!string.IsNullOrEmpty(Description))
             {

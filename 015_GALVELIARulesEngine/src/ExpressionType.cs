@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
+using GALVELIA.Common;
 
 namespace GALVELIA.RulesEngine
 {
@@ -16,6 +18,46 @@ namespace GALVELIA.RulesEngine
         public override void ResolveName(string qualifiedName)
         {
             foreach (CIValueType civt in Operands) civt.ResolveName(qualifiedName);
+        }
+
+        /// <summary>
+        /// The Operator attribute of element as a T, matched ignoring case; default(T) without one.
+        /// Unknown text throws ArgumentException.
+        /// </summary>
+        protected static T OperatorOf<T>(XElement element) where T : struct
+        {
+            XAttribute opAttribute = element.Attribute("Operator");
+            return opAttribute == null ? default(T) : (T)System.Enum.Parse(typeof(T), opAttribute.Value, true);
+        }
+
+        /// <summary>
+        /// The element in the shape every expression writes: the operator as an attribute, then
+        /// the operands in order.
+        /// </summary>
+        protected void XmlFor(XmlWriter xwrtr, bool writeNamespace, string elementName, object expressionOperator)
+        {
+            xwrtr.WriteStartElement(elementName);
+            if (writeNamespace) xwrtr.WriteAttributeString("xmlns", RuleXmlNS);
+            xwrtr.WriteAttributeString("Operator", expressionOperator.ToString());
+            foreach (CIValueType operand in Operands) operand.XmlFor(xwrtr, false);
+            xwrtr.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Logs error, if there is one, with the operator and this expression as its parameters;
+        /// otherwise checks every operand. True only when nothing failed.
+        /// </summary>
+        protected bool CheckOperands(IDataPacketType data, string error, object expressionOperator)
+        {
+            if (error != null)
+            {
+                data.Logger(MajorEnum.Error, MinorEnum.ExpressionStructure, error, expressionOperator.ToString(), ToString());
+                return false;
+            }
+            bool result = true;
+            foreach (CIValueType operand in Operands)
+                if (!operand.Check(data)) result = false;
+            return result;
         }
         #endregion
         #region Properties

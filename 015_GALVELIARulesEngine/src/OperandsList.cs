@@ -16,9 +16,11 @@ namespace GALVELIA.RulesEngine
 
         public OperandsList(ExpressionType owner) { _owner = owner; }
         /// <summary>
-        /// Replaces the backing list as it is. Parent links of the items in it are not updated.
+        /// Replaces the backing list and makes the owner the Parent of each item in it that has
+        /// none; an item shared with another expression (as a Polish round trip shares literals)
+        /// stays listed there.
         /// </summary>
-        public void SetOperands(List<CIValueType> operands) { _operands = operands; }
+        public void SetOperands(List<CIValueType> operands) { _operands = operands; foreach (CIValueType item in operands) if (item.Parent == null) item.Parent = _owner; }
 	 
 	    #region IList<CIValueType> Members
 		public int IndexOf(CIValueType item) { return Operands.IndexOf(item); }

@@ -385,7 +385,7 @@ namespace GALVELIA.RulesEngine
                     if (!(a is StringAtomType || a is StringExpressionType)) throw new ArgumentException(string.Format("{0} must be a string", a));
                     c = evalstack.Pop();
                     if (!(c is StringAtomType || c is StringExpressionType)) throw new ArgumentException(string.Format("{0} must be a string", c));
-                    stringword = new StringExpressionType(StringOperatorsEnum.CONCAT, new List<CIValueType>() { (CIValueType)b, (CIValueType)a, (CIValueType)c });
+                    stringword = new StringExpressionType(StringOperatorsEnum.REPLACE, new List<CIValueType>() { (CIValueType)b, (CIValueType)a, (CIValueType)c });
                     evalstack.Push(stringword);
                     break;
                 // The string is on top, with two numbers below it. Word order is n2, n1, string,
@@ -467,7 +467,7 @@ namespace GALVELIA.RulesEngine
                         b = evalstack.Pop();
                         if (!(b is string || b is StringAtomType)) throw new ArgumentException(string.Format("Message {0} must be a string or a StringAtom", b));
                         if (b is string) b = new StringAtomType(b.ToString());
-                        actionword = new ActionType(ActionOperatorEnum.ADDITEMMESSAGE, new List<CIValueType> { (CIValueType)c, (CIValueType)d, (CIValueType)a, (CIValueType)b });
+                        actionword = new ActionType(ActionOperatorEnum.ADDMESSAGE, new List<CIValueType> { (CIValueType)c, (CIValueType)d, (CIValueType)a, (CIValueType)b });
                         object obj;
                         // Every string or string atom directly below the four required items is
                         // taken as an extra parameter, in pop order. A string operand below them
@@ -557,6 +557,7 @@ namespace GALVELIA.RulesEngine
                             It4t = new DecimalAtomType(AtomSourceEnum.namedValue, It3t);
                             break;
                         case CIP4PrimitiveType.Number:
+                        case CIP4PrimitiveType.@float:
                             It4t = new FloatAtomType(AtomSourceEnum.namedValue, It3t);
                             break;
                         case CIP4PrimitiveType.Integer:
@@ -905,7 +906,7 @@ namespace GALVELIA.RulesEngine
                 // String is the default on reading, so the type word is written only for other
                 // types. This keeps the layout type, name, namedValue in step with DoAtomSource.
                 if (BaseCIValueType(atom) != CIP4PrimitiveType.String)
-                    Expression.Add(BaseCIValueType(atom));
+                    Expression.Add(atom is ArithmeticAtomType ? atom.UnderlyingType : BaseCIValueType(atom));
                 Expression.Add(new StringAtomType(atom.AtomName));
                 // The name is written as a StringAtomType, which DoAtomSource accepts along with
                 // raw strings.

@@ -242,14 +242,14 @@ namespace GALVELIA.RulesEngine
                 throw new ArgumentException(string.Format("PRESCISIONTEST requires a decimal as its first parameter: {0} cannot be construed as such", op1));
                     
             // Convert the decimal to a string in order to determine its precision
-            string decString = dec.ToString();
+            string decString = dec.ToString(System.Globalization.CultureInfo.InvariantCulture);
             // Digits after the point are the string length minus the point's position minus one.
             // For example, "1.234" has length 5 and the point at 1, giving 3. A decimal keeps
-            // trailing zeros, so 1.50m counts as 2 digits.
+            // trailing zeros, so 1.50m counts as 2 digits; a value without a point has none.
             int index = decString.IndexOf(".");
 
             // Just check against the max length of the eventual var char
-            if (precision < (decString.Length - (index + 1)))
+            if (index > -1 && precision < (decString.Length - (index + 1)))
                 return false;
 
             return true;
@@ -408,9 +408,9 @@ namespace GALVELIA.RulesEngine
 
         public void ADDMESSAGE(object messageNumber, object organizationDomain, object severity, object message, object parameter1, object parameter2, object parameter3)
         {
-            // severity is unboxed straight to MajorEnum, so it must be boxed as that enum or its
-            // underlying integral type, otherwise the cast throws. A null message throws as well.
-            m_Owner.Logger((MajorEnum)severity, (MinorEnum)0, 
+            // severity may be a MajorEnum, its number or its name, such as "Warning". A null
+            // message throws.
+            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0, 
                             message.ToString(),
                             new[] { organizationDomain, parameter1, parameter2, parameter3 });
 
@@ -418,14 +418,14 @@ namespace GALVELIA.RulesEngine
 
         public void ADDITEMMESSAGE(object severity, object message)
         {
-            m_Owner.Logger((MajorEnum)severity, (MinorEnum)0, 
+            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0, 
                             message.ToString(),
                             new object[] { });
         }
 
         public void ADDPROPERTYMESSAGE(object severity, object message, object propertyName)
         {
-            m_Owner.Logger((MajorEnum)severity, (MinorEnum)0,
+            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0,
                             message.ToString(),
                             new[] { propertyName });
         }
@@ -437,10 +437,10 @@ namespace GALVELIA.RulesEngine
         {
             try
             {
-                // Accepts either a 978/979 prefix followed by three digit groups, or four digit
-                // groups with an optional trailing X. Each group may be joined by single hyphens.
-                // A lowercase x does not match.
-                Regex isbnRegex = new Regex(@"^(((978)|(979))([-]?[0-9]+){3})$|^(([-]?[0-9]+){4}([-]?X)?)$");
+                // Accepts either a 978/979 prefix followed by three or four digit groups, or four
+                // digit groups with an optional trailing X. Each group may be joined by single
+                // hyphens. A lowercase x does not match.
+                Regex isbnRegex = new Regex(@"^(((978)|(979))([-]?[0-9]+){3,4})$|^(([-]?[0-9]+){4}([-]?X)?)$");
 
                 // This match should be the same as the string if it is valid
                 if (isbn == null)

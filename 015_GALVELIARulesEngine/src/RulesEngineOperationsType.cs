@@ -5,4 +5,6 @@ namespace GALVELIA.RulesEngine
 {
     using CIDictionary = Dictionary<string, IOperationDefinitionType>;
     using CINameOperationDefinitionType = KeyValuePair<string, IOperationDefinitionType>;
+
+    public interface IOperationDefinitionType { }
 }

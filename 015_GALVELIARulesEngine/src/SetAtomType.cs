@@ -123,7 +123,7 @@ namespace GALVELIA.RulesEngine
             {
                 String returnString = String.Empty;
                 String seperator    = String.Empty;
-                foreach (Object o in (IList) base.Evaluate(new RulesEngineDataPacket()))
+                foreach (Object o in (IList) Evaluate(new RulesEngineDataPacket()))
                 {
                     returnString += seperator+o;
                     seperator = ",";

@@ -13,14 +13,15 @@ namespace GALVELIA.RulesEngine
   public class StringExpressionType : ExpressionType 
   {
     /// <summary>
-    /// Only CONCAT, REPLACE and SUBSTRING parse; REMOVEHTML and GETREGEXMATCH written by XmlFor
-    /// throw here when read back. Matching ignores case.
+    /// Matching ignores case; any other text throws.
     /// </summary>
     public static StringOperatorsEnum StringOperatorsEnumFromString(string value)
     {
       if (string.Compare(value, "CONCAT", true) == 0) return StringOperatorsEnum.CONCAT;
       else if (string.Compare(value, "REPLACE", true) == 0) return StringOperatorsEnum.REPLACE;
       else if (string.Compare(value, "SUBSTRING", true) == 0) return StringOperatorsEnum.SUBSTRING;
+      else if (string.Compare(value, "REMOVEHTML", true) == 0) return StringOperatorsEnum.REMOVEHTML;
+      else if (string.Compare(value, "GETREGEXMATCH", true) == 0) return StringOperatorsEnum.GETREGEXMATCH;
       else throw new System.ArgumentException(string.Format("{0} is not a valid StringOperatorsEnum value", value));
     }
     private StringOperatorsEnum m_ExpressionOperator;
@@ -133,32 +134,28 @@ namespace GALVELIA.RulesEngine
       {
         case StringOperatorsEnum.CONCAT:
         case StringOperatorsEnum.REPLACE:
-          // REPLACE is held to two operands here although Evaluate reads a third, so a
-          // three-operand REPLACE fails this check.
-          if (Operands.Count > 2) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator cannot have more than two operands: {1}", ExpressionOperator.ToString(), ToString());
-          else if (Operands.Count < 2) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator must have exactly two operands: {1}", ExpressionOperator.ToString(), ToString());
-          else if (!((Operands[0] is StringAtomType) || (Operands[0] is StringExpressionType)) ||
-                    !((Operands[1] is StringAtomType) || (Operands[1] is StringExpressionType)))
-            logMessage(MajorEnum.Error, MinorEnum.Size, "The operands for the {0} operator must both be strings: {1}", ExpressionOperator.ToString(), ToString());
+          // REPLACE takes the text, what to find and what to put in its place.
+          int count = ExpressionOperator == StringOperatorsEnum.REPLACE ? 3 : 2;
+          if (Operands.Count > count) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator cannot have more than {2} operands: {1}", ExpressionOperator.ToString(), ToString(), count);
+          else if (Operands.Count < count) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator must have exactly {2} operands: {1}", ExpressionOperator.ToString(), ToString(), count);
+          else if (!Operands.All(o => o is StringAtomType || o is StringExpressionType))
+            logMessage(MajorEnum.Error, MinorEnum.Size, "The operands for the {0} operator must all be strings: {1}", ExpressionOperator.ToString(), ToString());
           else
           {
-            Operands[0].Check(data);
-            Operands[1].Check(data);
+            foreach (CIValueType o in Operands) o.Check(data);
           }
           break;
 
         case StringOperatorsEnum.SUBSTRING:
-          // The two-operand limit means the optional length operand that Evaluate and
-          // ToJavaScriptString accept fails this check.
-          if (Operands.Count > 2) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator cannot have more than two operands: {1}", ExpressionOperator.ToString(), ToString());
-          else if (Operands.Count < 2) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator must have exactly two operands: {1}", ExpressionOperator.ToString(), ToString());
+          // The length operand that Evaluate and ToJavaScriptString accept is optional.
+          if (Operands.Count > 3) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator cannot have more than three operands: {1}", ExpressionOperator.ToString(), ToString());
+          else if (Operands.Count < 2) logMessage(MajorEnum.Error, MinorEnum.Size, "A string expression using the {0} operator must have two or three operands: {1}", ExpressionOperator.ToString(), ToString());
           else if (!((Operands[0] is StringAtomType) || (Operands[0] is StringExpressionType)) ||
-                   !((Operands[1] is IntegerAtomType) || (Operands[1] is ArithmeticExpressionType)))
-            logMessage(MajorEnum.Error, MinorEnum.Size, "The first operand for the {0} operator must be a string, the second operand must be an arthmetic expression or an Integer: {1}", ExpressionOperator.ToString(), ToString());
+                   !Operands.Skip(1).All(o => o is IntegerAtomType || o is ArithmeticExpressionType))
+            logMessage(MajorEnum.Error, MinorEnum.Size, "The first operand for the {0} operator must be a string, the others must be arthmetic expressions or Integers: {1}", ExpressionOperator.ToString(), ToString());
           else
           {
-            Operands[0].Check(data);
-            Operands[1].Check(data);
+            foreach (CIValueType o in Operands) o.Check(data);
           }
           break;
 

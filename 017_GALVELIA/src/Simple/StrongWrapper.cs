@@ -427,7 +427,7 @@ namespace GALVELIA.Simple
 				return default(TAType);
 			// Matches on the ExternalID property equal to the ID text. Only the first match is
 			// returned.
-			var be = new BooleanExpressionType(BooleanOperatorsEnum.Equal, new List<CIValueType> { new StringAtomType(externalID.ToString()), new StringAtomType(AtomSourceEnum.Property, "ExternalID") });
+			var be = new BooleanExpressionType(BooleanOperatorsEnum.EQL, new List<CIValueType> { new StringAtomType(externalID.ToString()), new StringAtomType(AtomSourceEnum.namedValue, "ExternalID") });
 			return GetItems(be, localLogger).FirstOrDefault();
 		}
 
