@@ -916,10 +916,9 @@ namespace GALVELIA.Serializer
 			List<PropertyInfo> externalIdProperties = GetExternalIdProperties(TheType);
 			foreach (PropertyInfo property in TheType.TheType.GetProperties())
 			{
-                // This filter differs from the one in DeSerializeProperties: here a property is
-                // skipped only when it is both excluded and an external id part, or when it has no
-                // setter at all.
-                if ((!IncludeThisProperty(property) && externalIdProperties.Contains(property)) || property.GetSetMethod(true) == null) continue;
+                // As in DeSerializeProperties: excluded properties are skipped unless they are
+                // external id parts, and so are properties with no setter at all.
+                if ((!IncludeThisProperty(property) && !externalIdProperties.Contains(property)) || property.GetSetMethod(true) == null) continue;
 
                 if (!VersionThisType(property.PropertyType))
                     continue;
@@ -1232,7 +1231,7 @@ namespace GALVELIA.Serializer
             {
                 // This check uses IList, not IList`1 as deserialization does, so non-generic lists
                 // are routed here too.
-                if (!IncludeThisProperty(property) && externalIdProperties.Contains(property))
+                if (!IncludeThisProperty(property) && !externalIdProperties.Contains(property))
                     continue;
                 if (property.PropertyType.GetInterface("IList") != null || property.PropertyType.Name == "HashSet`1")
                     text += SerializeMV(property);

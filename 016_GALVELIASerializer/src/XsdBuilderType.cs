@@ -98,7 +98,7 @@ namespace GALVELIA.Serializer
             _context.Writer.WriteLine(
                 _context["ItemXsdStart"].Replace("<schemaName>", path).Replace(
                     "<date>", DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString()).Replace(
-                        "<companyName>", "GALVELIA.org").Replace("<namespace>", Globals.ciiNS));
+                        "<companyName>", "GALVELIA.org").Replace("<namespace>", Globals.cioNS));
             _writtenHeader = true;
         }
 
