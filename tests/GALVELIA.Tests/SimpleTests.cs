@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GALVELIA.Common;
+using GALVELIA.Item;
 using GALVELIA.Simple;
 using Xunit;
 
@@ -31,6 +32,31 @@ namespace GALVELIA.Tests
 
             // A delegate naming no kind leaves the constructor's connection in force.
             Assert.Same(constructorConnection, CIP4ConnectionAttribute.GetActualConnection(values => ProviderTypesEnum.none, constructorConnection, null));
+        }
+
+        [Fact]
+        public void GetProviderLogsAndReturnsNullWhenTheProviderAssemblyIsAbsent()
+        {
+            var logged = new List<string>();
+            var connection = new CIP4SqlConnectionAttribute { Host = "h", Password = "pw1" };
+            IDataProvider provider = DataProvider.GetProvider(connection, null,
+                (status, minor, message, paras) => { logged.Add(status + " " + string.Format(message, paras)); return LoggerResponseEnum.keepGoing; });
+            Assert.Null(provider);
+            Assert.Single(logged);
+            Assert.StartsWith("Error Error loading connection Sql: Host=h;", logged[0]);
+            // The logged connection hides its password.
+            Assert.DoesNotContain("pw1", logged[0]);
+            Assert.Contains("Password=pw1;", connection.ToString(true));
+        }
+
+        [Fact]
+        public void ASliceTypeWithoutASliceConnectionIsReported()
+        {
+            var logged = new List<MinorEnum>();
+            var wrapper = new StrongWrapper<CIP4SliceType<string, SimpleTests>>(new CIP4ItemAttribute { Collection = "c" }, new CIP4FileConnectionAttribute(),
+                (status, minor, message, paras) => { logged.Add(minor); return LoggerResponseEnum.keepGoing; });
+            Assert.IsType<CIP4FileConnectionAttribute>(wrapper.GetConnection());
+            Assert.Equal(new[] { MinorEnum.InconsistentConfigurationInformation }, logged);
         }
     }
 }

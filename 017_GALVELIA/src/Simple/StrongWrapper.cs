@@ -732,7 +732,7 @@ namespace GALVELIA.Simple
                     new object[] { typeof(TAType).Name }, Logger);
 			}
 			// we may not want to fail here - as helpers just set up their own connection
-			if (!(retVal is CIP4SliceConnectionAttribute) && typeof(TAType).IsSubclassOf(typeof(CIP4SliceType<,>)))
+			if (!(retVal is CIP4SliceConnectionAttribute) && typeof(TAType).IsGenericType && typeof(TAType).GetGenericTypeDefinition() == typeof(CIP4SliceType<,>))
 			{
                 Globals.LoggerWrapper(MajorEnum.Error, MinorEnum.InconsistentConfigurationInformation,
                     "The connection is not expecting a CIP4Slice type - {0} a CIP4Slice type - if you intend to manipuate a part of a larger object in another collection you should use a CIP4SliceConnectionAttribute",
