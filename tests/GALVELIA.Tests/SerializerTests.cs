@@ -12,18 +12,6 @@ using GALVELIA.Simple;
 using MongoDB.Bson;
 using Xunit;
 
-namespace GALVELIA.Simple
-{
-    // Stands in for 017's CIP4ReferenceType<T> until 017 is built: the builders know a reference
-    // by this name and the generated code names it through "using GALVELIA.Simple". Delete it then.
-    public class CIP4ReferenceType<TTargetType> : CIP4ReferenceBaseType where TTargetType : class
-    {
-        public override string TargetCollection { get { return CIP4ItemAttribute.GetAttribute(typeof(TTargetType)).Collection; } }
-
-        public override bool HasValue { get { return !string.IsNullOrEmpty(TargetExternalID); } }
-    }
-}
-
 namespace GALVELIA.Tests
 {
     public enum AddressKind { None, Home, Work }
