@@ -117,6 +117,7 @@ namespace GALVELIA.Serializer
         #region ISerializerType
         public object GetDataForObject(object forObject)
         {
+            StreamSeeds.Clear();
             return Call("SerializeItem", forObject, StreamSeeds, this);
         }
 
@@ -128,9 +129,11 @@ namespace GALVELIA.Serializer
         /// <summary>
         /// XML data may be an XElement (an Item or the object's own element), an XDocument or text;
         /// JSON data a BsonDocument or text. The current state is stamped DateTime.Now.
+        /// StreamSeeds then hold the stream properties of this item only, as after GetDataForObject.
         /// </summary>
         public object GetObjectForData(object data)
         {
+            StreamSeeds.Clear();
             return Call("DeSerialize", DateTime.Now, _json ? data : SerializerBaseType.GetXmlData(data), StreamSeeds, null, null);
         }
 

@@ -39,7 +39,7 @@ namespace GALVELIA.Tests
         {
             var logged = new List<string>();
             var connection = new CIP4SqlConnectionAttribute { Host = "h", Password = "pw1" };
-            IDataProvider provider = DataProvider.GetProvider(connection, null,
+            IDataProvider provider = Simple.DataProvider.GetProvider(connection, null,
                 (status, minor, message, paras) => { logged.Add(status + " " + string.Format(message, paras)); return LoggerResponseEnum.keepGoing; });
             Assert.Null(provider);
             Assert.Single(logged);

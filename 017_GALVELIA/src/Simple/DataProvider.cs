@@ -177,11 +177,16 @@ namespace GALVELIA.Simple
             ISerializerType itemSerializer = cursor.GetSerializer(SerializerKindEnum.Xml);
             List<ExternalIDType> externalIDs = new List<ExternalIDType>();
             // All external IDs are collected before deleting, so the purge does not change the
-            // collection while GetItems is still enumerating it.
-            foreach (var itemObject in GetItems(collection, selectionExpression, cursor))
+            // collection while GetItems is still enumerating it; a full page asks for the next.
+            int before;
+            do
             {
-                externalIDs.Add(itemSerializer.GetExternalID(itemObject));
-            }
+                before = externalIDs.Count;
+                foreach (var itemObject in GetItems(collection, selectionExpression, cursor))
+                {
+                    externalIDs.Add(itemSerializer.GetExternalID(itemObject));
+                }
+            } while (externalIDs.Count > before && externalIDs.Count - before >= cursor.PageSize);
             // Nothing is purged for an empty selection. A zero-count success message is logged
             // instead.
             if (externalIDs.Count == 0)

@@ -394,8 +394,10 @@ namespace GALVELIA.Simple
 					// The provider is cached after the first call, so each page normally reuses
 					// the same instance.
 					IDataProvider dataProvider = GetProvider(localLogger);
+					subSet.RecordCount = 0;
 					foreach (object item in dataProvider.GetItems(GetWrapperCollection(), searchExpression, subSet))
 					{
+						subSet.RecordCount++;
 						// Null results are skipped and are not counted in the get statistics.
 						if (item == null)
 							continue;
