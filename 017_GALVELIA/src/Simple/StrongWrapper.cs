@@ -394,6 +394,7 @@ namespace GALVELIA.Simple
 					// The provider is cached after the first call, so each page normally reuses
 					// the same instance.
 					IDataProvider dataProvider = GetProvider(localLogger);
+					// The page's records are counted here; providers do not report them.
 					subSet.RecordCount = 0;
 					foreach (object item in dataProvider.GetItems(GetWrapperCollection(), searchExpression, subSet))
 					{
