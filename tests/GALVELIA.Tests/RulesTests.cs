@@ -68,6 +68,7 @@ namespace GALVELIA.Tests
             Assert.Equal(ActionUsageEnum.ItemValidation, copy.Actions[0].Usage);
             Assert.Equal(ActionOriginType.FromCurrentType, copy.Actions[0].Origin);
             Assert.Equal(sequence.XmlFor(), copy.XmlFor());
+            Assert.Null(((ActionSequenceType)new ActionSequenceType(new[] { action }) { Usage = ActionUsageEnum.None }.Copy()).Usage);
         }
 
         [Fact]

@@ -11,8 +11,7 @@ namespace GALVELIA.Common
         ItemConstruction,
         ItemSelection,
         ItemMapping,
-        none = None, NotUsed = None, Unknown = None,
-        Input = ItemMapping + 1
+        none = None, NotUsed = None, Unknown = None, Input = None
     }
 
     public enum CIP4PrimitiveType
