@@ -38,6 +38,14 @@ namespace GALVELIA.RulesEngine
         }
 
         /// <summary>
+        /// ALL and SOME: a set and a condition over each of its members.
+        /// </summary>
+        bool IsSetTest
+        {
+            get { return ExpressionOperator == BooleanOperatorsEnum.ALL || ExpressionOperator == BooleanOperatorsEnum.SOME; }
+        }
+
+        /// <summary>
         /// The operands in the order the test takes them: the bound tests take the value first.
         /// </summary>
         IEnumerable<CIValueType> Arguments
@@ -60,7 +68,7 @@ namespace GALVELIA.RulesEngine
         /// </summary>
         public override void ResolveName(string qualifiedName)
         {
-            if (ExpressionOperator == BooleanOperatorsEnum.ALL || ExpressionOperator == BooleanOperatorsEnum.SOME)
+            if (IsSetTest)
                 Operands[0].ResolveName(qualifiedName);
             else
                 base.ResolveName(qualifiedName);
@@ -74,8 +82,7 @@ namespace GALVELIA.RulesEngine
         public bool Value(IDataPacketType data)
         {
             if (data != null && data.PacketStats != null) data.PacketStats.BooleanOperatorsCount[(int)ExpressionOperator]++;
-            bool overSet = ExpressionOperator == BooleanOperatorsEnum.ALL || ExpressionOperator == BooleanOperatorsEnum.SOME;
-            object[] op = Arguments.Take(overSet ? 1 : 2).Select(o => o.Evaluate(data)).ToArray();
+            object[] op = Arguments.Take(IsSetTest ? 1 : 2).Select(o => o.Evaluate(data)).ToArray();
             switch (ExpressionOperator)
             {
                 case BooleanOperatorsEnum.EQL: return CompareValues(op[0], op[1]) == 0;
@@ -161,7 +168,7 @@ namespace GALVELIA.RulesEngine
             return CheckOperands(data,
                 count == 0 ? "{0} is not a recognized boolean operator: {1}" :
                 Operands.Count != count ? "A boolean expression using the {0} operator has the wrong number of operands: {1}" :
-                (ExpressionOperator == BooleanOperatorsEnum.ALL || ExpressionOperator == BooleanOperatorsEnum.SOME) && !(Operands[1] is IBooleanValue) ?
+                IsSetTest && !(Operands[1] is IBooleanValue) ?
                     "The second operand for the {0} operator must be a boolean value: {1}" : null,
                 ExpressionOperator);
         }
