@@ -73,11 +73,10 @@ namespace GALVELIA.DataProvider.MultiThread
             {
                 return items;
             }
-            // items is still empty at this point, so the cache is handed an empty list and not the
-            // results that Target returns below.
+            items = new List<object>( Target.GetItems( collection, selectionExpression, cursor ) );
             if( Cache != null )
                 Cache.SaveItems( items, collection, cursor.GetSerializer );
-            return Target.GetItems( collection, selectionExpression, cursor );
+            return items;
         }
 
         public override void PurgeItems( IEnumerable<ExternalIDType> externalIDs, CollectionType collection, GetSerializerDelegate getSerializer )
@@ -98,7 +97,7 @@ namespace GALVELIA.DataProvider.MultiThread
                 // the same time.
                 LoggerDelegate localLogger = new LoggerDelegate(delegate (MajorEnum status, MinorEnum minorStatus, string message, object[] paras)
                 {
-                    if (status == MajorEnum.Informational && minorStatus == MinorEnum.Summary)
+                    if (minorStatus == MinorEnum.PurgeItems)
                     {
                         lock (threadIds)
                         {
@@ -171,7 +170,7 @@ namespace GALVELIA.DataProvider.MultiThread
                 if (serializer != null)
                 {
                     serializer.PopLogger();
-                    LoggerWrapper(MajorEnum.Informational, MinorEnum.Summary, "{0} items deleted from {1}", new object[] {deletedCount, collection.Name}, serializer.Logger);
+                    LoggerWrapper(MajorEnum.Informational, MinorEnum.PurgeItems, "{0} items deleted from {1}", new object[] {deletedCount, collection.Name}, serializer.Logger);
                 }
             }
         }
@@ -191,7 +190,7 @@ namespace GALVELIA.DataProvider.MultiThread
                 // which is also the kind of the summary this method logs after PopLogger.
                 LoggerDelegate localLogger = new LoggerDelegate(delegate (MajorEnum status, MinorEnum minorStatus, string message, object[] paras)
                 {
-                    if (status == MajorEnum.Informational && minorStatus == MinorEnum.SaveItems)
+                    if (minorStatus == MinorEnum.SaveItems)
                     {
                         lock (threadItems)
                         {

@@ -132,7 +132,7 @@ namespace GALVELIA.Simple
     [AttributeUsage(AttributeTargets.Class)]
     public class CIP4MultiThreadConnectionAttribute : CIP4ConnectionAttribute
     {
-        public int NumberOfThreads { get; set; }
+        public int NumberOfThreads { get; set; } = 2;
 
         public CIP4ConnectionAttribute Target { get; set; }
 
