@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 using GALVELIA.Simple;
 using GALVELIA.Common;
@@ -18,6 +19,9 @@ namespace GALVELIA.DataProvider.Migrator
         private Simple.IDataProvider Target { get; set; }
 
         private GALVELIA.Simple.StrongWrapperBase _warpperBase;
+
+        // Target's own cursor for each cursor the caller pages with, so each store keeps its own Marker.
+        private readonly ConditionalWeakTable<CursorType, CursorType> _targetCursors = new ConditionalWeakTable<CursorType, CursorType>();
 
         public GALVELIA.Simple.StrongWrapperBase WrapperBase
         {
@@ -100,12 +104,17 @@ namespace GALVELIA.DataProvider.Migrator
         /// <param name="cursor">The sorting and paging options</param>
         public override IEnumerable<object> GetItems(CollectionType collection, IBooleanValue selectionExpression, CursorType cursor)
         {
-            // Source items come first, then target items. The cursor is applied to each store
-            // separately, so paging and sort order hold only within each half, not across the
+            // Source items come first, then target items. Each store pages on a cursor of its
+            // own, so paging and sort order hold only within each half, not across the
             // combined list.
             List<object> ret = new List<object>();
             ret.AddRange(Source.GetItems(collection, selectionExpression, cursor));
-            ret.AddRange(Target.GetItems(collection, selectionExpression, cursor));
+            CursorType targetCursor = _targetCursors.GetValue(cursor, c => new CursorType(c.GetSerializer, c.Parent));
+            targetCursor.PageNumber = cursor.PageNumber;
+            targetCursor.PageSize = cursor.PageSize;
+            targetCursor.FailOnLinearSearch = cursor.FailOnLinearSearch;
+            targetCursor.Logger = cursor.Logger;
+            ret.AddRange(Target.GetItems(collection, selectionExpression, targetCursor));
             return ret;
         }
 
@@ -131,6 +140,8 @@ namespace GALVELIA.DataProvider.Migrator
         ///<param name="getSerializer">A delegate to get the correct serializer</param>
         public void SaveItems(IEnumerable<object> items, CollectionType collection, GetSerializerDelegate getSerializer)
         {
+            // Read once: both the source purge and the target save go through the items.
+            items = new List<object>(items);
             // The serializer is chosen by the source's serializer kind, because it is needed for
             // the purge on the source side.
             ISerializerType serializer = getSerializer(Source.SerializerKind);
