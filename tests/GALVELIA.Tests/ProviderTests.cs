@@ -27,7 +27,7 @@ namespace GALVELIA.Tests
     /// <summary>
     /// The jobs of StrongWrapper over the File and XmlFile providers, each in a fresh folder.
     /// </summary>
-    public class ProviderTests : IDisposable
+    public partial class ProviderTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("galvelia").FullName;
         private readonly List<string> _logged = new List<string>();
