@@ -134,7 +134,9 @@ namespace GALVELIA.Serializer
         public object GetObjectForData(object data)
         {
             StreamSeeds.Clear();
-            return Call("DeSerialize", DateTime.Now, _json ? data : SerializerBaseType.GetXmlData(data), StreamSeeds, null, null);
+            object itemData = _json ? data : SerializerBaseType.GetXmlData(data);
+            // The oldest serializers (021) take no version timestamp.
+            return Method("DeSerialize", 5) == null ? Call("DeSerialize", itemData, StreamSeeds, null) : Call("DeSerialize", DateTime.Now, itemData, StreamSeeds, null, null);
         }
 
         /// <summary>
