@@ -252,7 +252,7 @@ namespace GALVELIA.DataProvider.Cassandra
                                 if (!CompareProperties(selectionExpression, obj, serializer)) continue;
                                 localColl.Add(obj);
                                 if (Cache != null)
-                                    Cache.SaveItems(localColl, collection, cursor.GetSerializer);
+                                    Cache.SaveItems(new[] { obj }, collection, cursor.GetSerializer);
 
                                 // Only items that pass the selection count toward the page; a page
                                 // can therefore scan many more rows than PageSize before it
@@ -360,12 +360,12 @@ namespace GALVELIA.DataProvider.Cassandra
                 }
                 catch (AquilesCommandParameterException e)
                 {
-                    LoggerWrapper(MajorEnum.Error, MinorEnum.DataModify, "Error deleting collection: {0}",
+                    LoggerWrapper(MajorEnum.Error, MinorEnum.DataModify, "Error saving items: {0}",
                                   new object[] {e}, serializer.Logger);
                 }
                 catch (Exception e)
                 {
-                    LoggerWrapper(MajorEnum.Error, MinorEnum.DataModify, "Error deleting collection: {0}",
+                    LoggerWrapper(MajorEnum.Error, MinorEnum.DataModify, "Error saving items: {0}",
                                   new object[] { e }, serializer.Logger);
                 }
             }
