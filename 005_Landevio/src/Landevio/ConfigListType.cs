@@ -64,9 +64,10 @@ namespace Landevio
 		public void ReplaceValue(System.Collections.Generic.List<valueType> withValues)
 		{
 			// Clearing happens first so AddValue's duplicate check runs only against values from
-			// the new list and against untracked children.
+			// the new list and against untracked children. AddValue puts each value first, so the
+			// list is walked from its end to keep its order.
 			this.Clear();
-			foreach (valueType item in withValues)
+			foreach (valueType item in Enumerable.Reverse(withValues))
 			{
 				this.AddValue(item);
 			}

@@ -46,7 +46,7 @@ namespace Landevio
 		}
 
 		/// <summary>
-		/// The default path is conf\storage-conf.xml under the CASSANDRA_HOME environment variable.
+		/// The default path is conf/storage-conf.xml under the CASSANDRA_HOME environment variable.
 		/// An unset or empty variable is reported separately from a missing file.
 		/// </summary>
 		public static ConfigType LoadConfig()
@@ -56,7 +56,7 @@ namespace Landevio
 				throw new ArgumentException("Cannot find the Environment Variable CASSANDRA_HOME");
 
 
-			string configFileName = System.IO.Path.Combine(envvar, @"conf\storage-conf.xml");
+			string configFileName = System.IO.Path.Combine(envvar, "conf", "storage-conf.xml");
 			if (!System.IO.File.Exists(configFileName))
 				throw new ArgumentException(string.Format("The Cassandra config file does not exist - looking for {0}", configFileName));
 
@@ -72,7 +72,7 @@ namespace Landevio
 			string envvar = System.Environment.GetEnvironmentVariable("CASSANDRA_HOME");
 			if (String.IsNullOrEmpty(envvar)) return false;
 
-			string configFileName = System.IO.Path.Combine(envvar, @"conf\storage-conf.xml");
+			string configFileName = System.IO.Path.Combine(envvar, "conf", "storage-conf.xml");
 			return System.IO.File.Exists(configFileName);
 		}
 
