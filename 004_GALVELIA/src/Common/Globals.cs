@@ -58,6 +58,22 @@ namespace GALVELIA.Common
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GALVELIA", "CIPlConnections.xml"); }
         }
 
+        /// <summary>
+        /// Where installed programs live: the GALVELIA_PROGRAM_FILES setting, else the system's.
+        /// </summary>
+        public static string ProgramFilesDirectory
+        {
+            get { return Environment.GetEnvironmentVariable("GALVELIA_PROGRAM_FILES") ?? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles); }
+        }
+
+        /// <summary>
+        /// The folder GALVELIA's own assemblies are in.
+        /// </summary>
+        public static string CIP4Bin
+        {
+            get { return Path.GetDirectoryName(typeof(Globals).Assembly.Location); }
+        }
+
         private static readonly List<string> AssemblyPaths = new List<string>();
 
         static Globals()
