@@ -9,7 +9,6 @@ using Aquiles.Model;
 using Aquiles.Command.System;
 
 using GALVELIA.Common;
-using GALVELIA.Common.Datalayer;
 using GALVELIA.Simple;
 
 using System.IO;
@@ -331,10 +330,10 @@ namespace GALVELIA.Installer
 
         static void ConnectionForCassandra()
         {
-            string cassandraHome = Environment.GetEnvironmentVariable("CASSANDRA_HOME", EnvironmentVariableTarget.Machine);
-            // Cassandra counts as installed only when CASSANDRA_HOME is set at machine level,
-            // names an existing directory and holds bin\cassandra with no extension.
-            if (string.IsNullOrEmpty(cassandraHome) || !Directory.Exists(cassandraHome) || !File.Exists(Path.Combine(cassandraHome, "bin\\cassandra")))
+            string cassandraHome = Environment.GetEnvironmentVariable("CASSANDRA_HOME");
+            // Cassandra counts as installed only when CASSANDRA_HOME is set, names an existing
+            // directory and holds bin/cassandra with no extension.
+            if (string.IsNullOrEmpty(cassandraHome) || !Directory.Exists(cassandraHome) || !File.Exists(Path.Combine(cassandraHome, "bin", "cassandra")))
             {
                 if (_options.Confirm)
                 {
@@ -528,7 +527,7 @@ namespace GALVELIA.Installer
             // affix keeps that part.
             string s = name;
 
-            if (name.StartsWith("GALVELIA"))
+            if (name.StartsWith("CIP4"))
                 s = s.Substring(4);
             if (s.EndsWith("ConnectionAttribute"))
                 s = s.Substring(0, s.Length - "ConnectionAttribute".Length);
@@ -732,6 +731,9 @@ namespace GALVELIA.Installer
                 // each time.
                 while (!p.WaitForExit(1000))
                     logger.Invoke(MajorEnum.Progress, MinorEnum.None, "-- waited {0} secs for exe to finished doing {1}", ++time, cmdMessage);
+                // A timed wait can return before the last output lines are handled; this one waits
+                // for them.
+                p.WaitForExit();
 
                 // might not be needed but just to be sure
                 p.CancelOutputRead();
