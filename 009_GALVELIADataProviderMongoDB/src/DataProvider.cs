@@ -740,8 +740,8 @@ namespace GALVELIA.DataProvider.MongoDB
             {
                     // Only the top-level logical expression is flattened. A single-operand logical
                     // expression passes null as the right operand.
-                    LinearizeExpression(((LogicalExpressionType)selectionExpression).ExpressionOperator, ((LogicalExpressionType)selectionExpression).Operands[0],
-                    ((LogicalExpressionType)selectionExpression).Operands.Count>1?((LogicalExpressionType)selectionExpression).Operands[1]:null, expression, serializer.Logger);
+                    LinearizeExpression(((LogicalExpressionType)selectionExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[0],
+                    ((LogicalExpressionType)selectionExpression).Operands.Count>1?(IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[1]:null, expression, serializer.Logger);
                 expression.Add(((LogicalExpressionType)selectionExpression).ExpressionOperator);
             }
             else expression.Add(selectionExpression);
@@ -809,7 +809,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 {
                     if (((LogicalExpressionType)lExpression).ExpressionOperator == op)
                     {
-                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                     }
                     else
                     {
@@ -830,7 +830,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 expression.Add(((LogicalExpressionType)lExpression).ExpressionOperator);
                 // Reads two operands from the inner expression, so NOT must wrap a binary logical
                 // expression.
-                LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                 expression.Add(op);
                 return;
             }
@@ -840,7 +840,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 {
                     if (((LogicalExpressionType)lExpression).ExpressionOperator == op)
                     {
-                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                     }
                     else
                     {
@@ -866,7 +866,7 @@ namespace GALVELIA.DataProvider.MongoDB
                     }
                     // A mismatched right-hand operator is logged but still recursed into, unlike
                     // the left-hand case, which stops.
-                    LinearizeExpression(((LogicalExpressionType)rExpression).ExpressionOperator, ((LogicalExpressionType)rExpression).Operands[0], ((LogicalExpressionType)rExpression).Operands[1], expression, logger);
+                    LinearizeExpression(((LogicalExpressionType)rExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)rExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)rExpression).Operands[1], expression, logger);
             }
             else
             {
@@ -920,18 +920,18 @@ namespace GALVELIA.DataProvider.MongoDB
         /// <returns></returns>
         private BsonDocument BuildQuery(BsonDocument jsonQuery, BooleanExpressionType selectionExpressionIn, CollectionType collection, ISerializerType serializer, LoggerDelegate logger)
         {
-            if (selectionExpressionIn.ExpressionOperator == BooleanOperatorsEnum.a2a) return jsonQuery; // get all - need to pick up no expression as well
+            if (selectionExpressionIn.ExpressionOperator == BooleanOperatorsEnum.ALL) return jsonQuery; // get all - need to pick up no expression as well
 
             var selectionExpression = TransformSOME(selectionExpressionIn);
 
             // Each clause needs one named value and one literal, in either order. Their order
             // decides which way a comparison faces.
-            AtomType named = (selectionExpression.Operands[0].IsNamedValue ? selectionExpression.Operands[0] :
-                selectionExpression.Operands[1].IsNamedValue ? selectionExpression.Operands[1] :
+            AtomType named = (selectionExpression.Operands[0].IsNamedValue ? (AtomType)selectionExpression.Operands[0] :
+                selectionExpression.Operands[1].IsNamedValue ? (AtomType)selectionExpression.Operands[1] :
                 null);
 
-            AtomType literal = (selectionExpression.Operands[0].IsLiteral ? selectionExpression.Operands[0] :
-                selectionExpression.Operands[1].IsLiteral ? selectionExpression.Operands[1] :
+            AtomType literal = (selectionExpression.Operands[0].IsLiteral ? (AtomType)selectionExpression.Operands[0] :
+                selectionExpression.Operands[1].IsLiteral ? (AtomType)selectionExpression.Operands[1] :
                 null);
 
             if (named == null || literal == null)

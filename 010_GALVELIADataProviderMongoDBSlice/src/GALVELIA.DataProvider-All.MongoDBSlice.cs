@@ -339,9 +339,9 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 {
                     try
                     {
-                        MongoCollection coll = this._mongoDB[collection.Name];
+                        MongoCollection mongoCollection = this._mongoDB[collection.Name];
                         QueryDocument query = new QueryDocument(new BsonElement("_id", externalID));
-                        var result = coll.FindAndRemove(query, null);
+                        var result = mongoCollection.FindAndRemove(query, null);
                         // Ok reflects the command result, so a successful command that matched no
                         // document can still give a count of 1.
                         cursor.RecordCount = result.Ok ? 1 : 0;
