@@ -3,14 +3,23 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using MongoDB.Bson;
+using MongoDB.Driver;
 using Xunit;
 
 namespace GALVELIA.Tests
 {
     /// <summary>
+    /// Run alone: the MongoDB test sets the stand-in's data folder for this process.
+    /// </summary>
+    [CollectionDefinition("Installer", DisableParallelization = true)]
+    public class InstallerCollection { }
+
+    /// <summary>
     /// Runs the built GALVELIA.Installer with a command line as a user types it, each test in a
     /// home folder of its own (the connection registry lives in its config folder).
     /// </summary>
+    [Collection("Installer")]
     public class InstallerTests : IDisposable
     {
         private readonly string _home = Path.Combine(Path.GetTempPath(), "GALVELIA.Installer." + Guid.NewGuid().ToString("N"));
@@ -168,6 +177,26 @@ namespace GALVELIA.Tests
             Assert.Contains("Added ColumnFamily items in KeySpace cip4ks", output);
             Assert.True(Directory.Exists(Home("aquiles", "CIP4Cluster", "cip4ks", "items")));
             Assert.Contains("Cassandra\tCassandra:items\tCassandra: Keyspace=cip4ks; ColumnFamily=items;", Run("/a list").Output);
+        }
+
+        [Fact]
+        public void MongoDBIsSavedOnlyWhenItsDatabaseExists()
+        {
+            _settings["GALVELIA_MONGODB_DATA"] = Home("mongo");
+            Assert.Contains("Unable to connect to mongo at localhost:27017", Run("/a add /t MongoDB /p Database:cip4db").Output);
+            Assert.Contains("There are no installed connections", Run("/a list").Output);
+
+            Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", Home("mongo"));
+            try
+            {
+                MongoServer.Create("mongodb://localhost:27017")["cip4db"]["things"].Save(new BsonDocument("_id", 1), SafeMode.True);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", null);
+            }
+            Assert.Contains("Created connection for MongoDB", Run("/a add /t MongoDB /p Database:cip4db").Output);
+            Assert.Contains("MongoDB\tMongoDB:localhost.cip4db\tMongoDB: Server=localhost; Port=27017; Database=cip4db;", Run("/a list").Output);
         }
     }
 }
