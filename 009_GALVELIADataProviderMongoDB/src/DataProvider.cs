@@ -153,7 +153,7 @@ namespace GALVELIA.DataProvider.MongoDB
                             // A non-null result whose first element is missing or named "$err" is
                             // treated as a server-side error document and is logged rather than
                             // deserialized.
-                            if (result.First() == null)
+                            if (result.ElementCount == 0)
                             {
                                 LoggerWrapper(MajorEnum.Error, MinorEnum.Get, "Find returned an empty document from collection {0}, selection expression {1}", new object[] { collection.Name, selectionExpression }, cursor.Logger);
                             }
@@ -220,7 +220,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 foreach (BsonDocument dataObject in mongoCursor)
                 {
                     // not in cache so continue as usual
-                    if (dataObject.First() == null)
+                    if (dataObject.ElementCount == 0)
                     {
                         LoggerWrapper(MajorEnum.Error, MinorEnum.Get, "Find returned an empty document from collection {0}, selection expression {1}", new object[] { collection.Name, selectionExpression }, cursor.Logger);
                     }
@@ -442,6 +442,7 @@ namespace GALVELIA.DataProvider.MongoDB
             foreach (var itemObject in items)
             {
                 var versionNumber = serializer.GetVersionNumber(itemObject);
+                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
 
                 // streams cannot be batched - save directly
 
@@ -457,7 +458,6 @@ namespace GALVELIA.DataProvider.MongoDB
                 }
 
                 // the batches max at 2048 inserts - be conservative and do 100
-                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
                 batch.Add(dataObject);
                 
                 // range to keep it sane
@@ -677,7 +677,7 @@ namespace GALVELIA.DataProvider.MongoDB
                     Stream s = gridFS.OpenRead(System.IO.Path.GetFileName(path));
                     streamSeed.Value.Key.SetValue(streamSeed.Value.Value, s, new object[] { });
                 }
-                catch (DirectoryNotFoundException x)
+                catch (IOException x)
                 {
                     serializer.Logger(MajorEnum.Warning, MinorEnum.NoAction, "Cannot find file for property, file path is {0} - {1}", new object[] { externalID + "." + streamSeed.Key, x.Message });
                 }
@@ -733,6 +733,9 @@ namespace GALVELIA.DataProvider.MongoDB
         {
             // A null expression means "all items": an empty query document matches everything.
             if (selectionExpression == null) return new QueryDocument();
+            // NOT x selects the documents that x does not.
+            if (selectionExpression is LogicalExpressionType && ((LogicalExpressionType)selectionExpression).ExpressionOperator == LogicalOperatorsEnum.NOT)
+                return new QueryDocument("$nor", new BsonArray { BuildQuery((IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[0], collection, serializer, logger) });
 
             List<object> expression = new List<object>();
 
@@ -756,8 +759,8 @@ namespace GALVELIA.DataProvider.MongoDB
                     // is shared by whichever $or or $not keys get added.
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.OR) jsonQuery.Add("$or", operands);
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.NOT) jsonQuery.Add("$not", operands);
-                    // Operand fields are merged into one document. A field that appears twice in
-                    // an AND makes Add throw on the duplicate name.
+                    // Operand fields are merged into one document; a field that appears twice in
+                    // an AND gets both conditions: x>1 AND x<5 is {x: {$gt: 1, $lt: 5}}.
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.AND) // we don't need $and operators as these are the default when using a query document.
                     {
                         foreach (var operand in operands)
@@ -766,7 +769,8 @@ namespace GALVELIA.DataProvider.MongoDB
                             foreach (var name in operandBsonDocument.Names)
                             {
                                 var val = name;
-                                jsonQuery.Add(val, operandBsonDocument[val]);
+                                if (jsonQuery.Contains(val) && jsonQuery[val] is BsonDocument conditions && operandBsonDocument[val] is BsonDocument more) conditions.AddRange(more);
+                                else jsonQuery.Add(val, operandBsonDocument[val]);
                             }
                         }
                     }

@@ -23,7 +23,7 @@ namespace MongoDB.Driver
     {
         public override void Serialize(BsonSerializationContext context, BsonSerializationArgs args, T value)
         {
-            BsonDocumentSerializer.Instance.Serialize(context, args, value);
+            BsonDocumentSerializer.Instance.Serialize(context, args, new BsonDocument().AddRange(value));
         }
 
         public override T Deserialize(BsonDeserializationContext context, BsonDeserializationArgs args)

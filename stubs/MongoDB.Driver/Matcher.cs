@@ -1,5 +1,5 @@
 // Stand-in for the MongoDB server's query engine: matching a query document ({path: value},
-// $ne, $gt, $gte, $lt, $lte, $regex, $or), the updates $set, $push and $unset with the
+// $ne, $gt, $gte, $lt, $lte, $regex, $or, $nor), the updates $set, $push and $unset with the
 // positional "$", whole-document replacement, and inclusion projections.
 namespace MongoDB.Driver
 {
@@ -18,6 +18,10 @@ namespace MongoDB.Driver
                 if (clause.Name == "$or")
                 {
                     if (!clause.Value.AsBsonArray.Any(q => Matches(doc, q.AsBsonDocument))) return false;
+                }
+                else if (clause.Name == "$nor")
+                {
+                    if (clause.Value.AsBsonArray.Any(q => Matches(doc, q.AsBsonDocument))) return false;
                 }
                 else if (clause.Name.StartsWith("$"))
                     throw new MongoSafeModeException("unknown top level operator: " + clause.Name);

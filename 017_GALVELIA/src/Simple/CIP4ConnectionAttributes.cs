@@ -110,6 +110,8 @@ namespace GALVELIA.Simple
         /// </summary>
         public int Timeout { get; set; }
 
+        public override GALVELIA.Common.SerializerKindEnum SerializerKind { get { return GALVELIA.Common.SerializerKindEnum.Json; } }
+
         public override ProviderTypesEnum ProviderKind { get { return ProviderTypesEnum.MongoDB; } }
     }
 
