@@ -153,7 +153,7 @@ namespace GALVELIA.DataProvider.MongoDB
                             // A non-null result whose first element is missing or named "$err" is
                             // treated as a server-side error document and is logged rather than
                             // deserialized.
-                            if (result.First() == null)
+                            if (result.ElementCount == 0)
                             {
                                 LoggerWrapper(MajorEnum.Error, MinorEnum.Get, "Find returned an empty document from collection {0}, selection expression {1}", new object[] { collection.Name, selectionExpression }, cursor.Logger);
                             }
@@ -220,7 +220,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 foreach (BsonDocument dataObject in mongoCursor)
                 {
                     // not in cache so continue as usual
-                    if (dataObject.First() == null)
+                    if (dataObject.ElementCount == 0)
                     {
                         LoggerWrapper(MajorEnum.Error, MinorEnum.Get, "Find returned an empty document from collection {0}, selection expression {1}", new object[] { collection.Name, selectionExpression }, cursor.Logger);
                     }
@@ -442,6 +442,7 @@ namespace GALVELIA.DataProvider.MongoDB
             foreach (var itemObject in items)
             {
                 var versionNumber = serializer.GetVersionNumber(itemObject);
+                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
 
                 // streams cannot be batched - save directly
 
@@ -457,7 +458,6 @@ namespace GALVELIA.DataProvider.MongoDB
                 }
 
                 // the batches max at 2048 inserts - be conservative and do 100
-                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
                 batch.Add(dataObject);
                 
                 // range to keep it sane
@@ -677,7 +677,7 @@ namespace GALVELIA.DataProvider.MongoDB
                     Stream s = gridFS.OpenRead(System.IO.Path.GetFileName(path));
                     streamSeed.Value.Key.SetValue(streamSeed.Value.Value, s, new object[] { });
                 }
-                catch (DirectoryNotFoundException x)
+                catch (IOException x)
                 {
                     serializer.Logger(MajorEnum.Warning, MinorEnum.NoAction, "Cannot find file for property, file path is {0} - {1}", new object[] { externalID + "." + streamSeed.Key, x.Message });
                 }
@@ -733,6 +733,9 @@ namespace GALVELIA.DataProvider.MongoDB
         {
             // A null expression means "all items": an empty query document matches everything.
             if (selectionExpression == null) return new QueryDocument();
+            // NOT x selects the documents that x does not.
+            if (selectionExpression is LogicalExpressionType && ((LogicalExpressionType)selectionExpression).ExpressionOperator == LogicalOperatorsEnum.NOT)
+                return new QueryDocument("$nor", new BsonArray { BuildQuery((IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[0], collection, serializer, logger) });
 
             List<object> expression = new List<object>();
 
@@ -740,8 +743,8 @@ namespace GALVELIA.DataProvider.MongoDB
             {
                     // Only the top-level logical expression is flattened. A single-operand logical
                     // expression passes null as the right operand.
-                    LinearizeExpression(((LogicalExpressionType)selectionExpression).ExpressionOperator, ((LogicalExpressionType)selectionExpression).Operands[0],
-                    ((LogicalExpressionType)selectionExpression).Operands.Count>1?((LogicalExpressionType)selectionExpression).Operands[1]:null, expression, serializer.Logger);
+                    LinearizeExpression(((LogicalExpressionType)selectionExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[0],
+                    ((LogicalExpressionType)selectionExpression).Operands.Count>1?(IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[1]:null, expression, serializer.Logger);
                 expression.Add(((LogicalExpressionType)selectionExpression).ExpressionOperator);
             }
             else expression.Add(selectionExpression);
@@ -756,8 +759,8 @@ namespace GALVELIA.DataProvider.MongoDB
                     // is shared by whichever $or or $not keys get added.
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.OR) jsonQuery.Add("$or", operands);
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.NOT) jsonQuery.Add("$not", operands);
-                    // Operand fields are merged into one document. A field that appears twice in
-                    // an AND makes Add throw on the duplicate name.
+                    // Operand fields are merged into one document; a field that appears twice in
+                    // an AND gets both conditions: x>1 AND x<5 is {x: {$gt: 1, $lt: 5}}.
                     if ((LogicalOperatorsEnum)op == LogicalOperatorsEnum.AND) // we don't need $and operators as these are the default when using a query document.
                     {
                         foreach (var operand in operands)
@@ -766,7 +769,8 @@ namespace GALVELIA.DataProvider.MongoDB
                             foreach (var name in operandBsonDocument.Names)
                             {
                                 var val = name;
-                                jsonQuery.Add(val, operandBsonDocument[val]);
+                                if (jsonQuery.Contains(val) && jsonQuery[val] is BsonDocument conditions && operandBsonDocument[val] is BsonDocument more) conditions.AddRange(more);
+                                else jsonQuery.Add(val, operandBsonDocument[val]);
                             }
                         }
                     }
@@ -809,7 +813,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 {
                     if (((LogicalExpressionType)lExpression).ExpressionOperator == op)
                     {
-                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                     }
                     else
                     {
@@ -830,7 +834,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 expression.Add(((LogicalExpressionType)lExpression).ExpressionOperator);
                 // Reads two operands from the inner expression, so NOT must wrap a binary logical
                 // expression.
-                LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                 expression.Add(op);
                 return;
             }
@@ -840,7 +844,7 @@ namespace GALVELIA.DataProvider.MongoDB
                 {
                     if (((LogicalExpressionType)lExpression).ExpressionOperator == op)
                     {
-                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, ((LogicalExpressionType)lExpression).Operands[0], ((LogicalExpressionType)lExpression).Operands[1], expression, logger);
+                        LinearizeExpression(((LogicalExpressionType)lExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)lExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)lExpression).Operands[1], expression, logger);
                     }
                     else
                     {
@@ -866,7 +870,7 @@ namespace GALVELIA.DataProvider.MongoDB
                     }
                     // A mismatched right-hand operator is logged but still recursed into, unlike
                     // the left-hand case, which stops.
-                    LinearizeExpression(((LogicalExpressionType)rExpression).ExpressionOperator, ((LogicalExpressionType)rExpression).Operands[0], ((LogicalExpressionType)rExpression).Operands[1], expression, logger);
+                    LinearizeExpression(((LogicalExpressionType)rExpression).ExpressionOperator, (IBooleanValue)((LogicalExpressionType)rExpression).Operands[0], (IBooleanValue)((LogicalExpressionType)rExpression).Operands[1], expression, logger);
             }
             else
             {
@@ -920,18 +924,18 @@ namespace GALVELIA.DataProvider.MongoDB
         /// <returns></returns>
         private BsonDocument BuildQuery(BsonDocument jsonQuery, BooleanExpressionType selectionExpressionIn, CollectionType collection, ISerializerType serializer, LoggerDelegate logger)
         {
-            if (selectionExpressionIn.ExpressionOperator == BooleanOperatorsEnum.a2a) return jsonQuery; // get all - need to pick up no expression as well
+            if (selectionExpressionIn.ExpressionOperator == BooleanOperatorsEnum.ALL) return jsonQuery; // get all - need to pick up no expression as well
 
             var selectionExpression = TransformSOME(selectionExpressionIn);
 
             // Each clause needs one named value and one literal, in either order. Their order
             // decides which way a comparison faces.
-            AtomType named = (selectionExpression.Operands[0].IsNamedValue ? selectionExpression.Operands[0] :
-                selectionExpression.Operands[1].IsNamedValue ? selectionExpression.Operands[1] :
+            AtomType named = (selectionExpression.Operands[0].IsNamedValue ? (AtomType)selectionExpression.Operands[0] :
+                selectionExpression.Operands[1].IsNamedValue ? (AtomType)selectionExpression.Operands[1] :
                 null);
 
-            AtomType literal = (selectionExpression.Operands[0].IsLiteral ? selectionExpression.Operands[0] :
-                selectionExpression.Operands[1].IsLiteral ? selectionExpression.Operands[1] :
+            AtomType literal = (selectionExpression.Operands[0].IsLiteral ? (AtomType)selectionExpression.Operands[0] :
+                selectionExpression.Operands[1].IsLiteral ? (AtomType)selectionExpression.Operands[1] :
                 null);
 
             if (named == null || literal == null)
