@@ -68,8 +68,8 @@ namespace GALVELIA.DataProvider.MassTransit
         if (status <= MajorEnum.Warning)
           responses.Add(new ResponseMessage { Status = status, MinorStatus = minorStatus, Message = statusMessage, Paras = DeReferenceValues(paras) });
 
-        // Lower enum values are more severe, so this keeps the most severe status seen. worstCase
-        // is never read afterwards; the reply always carries Debug.
+        // Lower enum values are more severe, so this keeps the most severe status seen, which the
+        // reply carries.
         if (status < worstCase)
           worstCase = status;
 
@@ -90,7 +90,7 @@ namespace GALVELIA.DataProvider.MassTransit
 
       // Correlation fields are copied from the request so the sender can match this reply to its
       // call.
-      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = MajorEnum.Debug, MinorStatus = MinorEnum.SaveItem, Message = "Saved items", Paras = responses });
+      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = worstCase, MinorStatus = MinorEnum.SaveItem, Message = "Saved items", Paras = responses });
     }
 
     public void PurgeItems(IBooleanValue selectionExpression, RequestMessage message)
@@ -124,7 +124,7 @@ namespace GALVELIA.DataProvider.MassTransit
       // purge starts.
       _wrapper.PurgeItems(eids, logback);
 
-      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = MajorEnum.Debug, MinorStatus = MinorEnum.PurgeItem, Message = "Purge items", Paras = responses });
+      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = worstCase, MinorStatus = MinorEnum.PurgeItem, Message = "Purge items", Paras = responses });
     }
 
     public void DeleteCollection(RequestMessage message)
@@ -153,7 +153,7 @@ namespace GALVELIA.DataProvider.MassTransit
       // Deletes the whole collection; the request values are ignored.
       _wrapper.DeleteCollection(logback);
 
-      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = MajorEnum.Debug, MinorStatus = MinorEnum.DeleteCollection, Message = "delete collection", Paras = responses });
+      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = worstCase, MinorStatus = MinorEnum.DeleteCollection, Message = "delete collection", Paras = responses });
     }
 
     public void GetItems(IBooleanValue selectionExpression, RequestMessage message)
@@ -190,7 +190,7 @@ namespace GALVELIA.DataProvider.MassTransit
       RequestMessageReceiver.Logger(MajorEnum.Debug, MinorEnum.None, "Sending response message with {0} items for {1} selecting {2}", values.Count, correlationTag, selectionExpression == null ? "all" : selectionExpression.ToString());
 
       // Items go back as plain objects in Values, while warnings and errors ride in Paras.
-      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = MajorEnum.Debug, MinorStatus = MinorEnum.GetItem, Message = "Get Items", Paras = responses, Values = values });
+      CurrentMessage.Respond(new ResponseMessage { CorrelationTag = correlationTag, CorrelationId = correlationId, Status = worstCase, MinorStatus = MinorEnum.GetItem, Message = "Get Items", Paras = responses, Values = values });
     }
 
 #pragma warning restore CS1591 // Missing XML comment for publicly visible type or member '{name}'
