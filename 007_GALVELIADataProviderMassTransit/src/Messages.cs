@@ -5,24 +5,24 @@ namespace GALVELIA.DataProvider.MassTransit
   using GALVELIA.Common;
 
   /// <summary>
-  /// A request to the receiver: Operation (SaveItems, PurgeItems, GetItems or DeleteCollection)
-  /// on the collection of the item type named by ItemType (an assembly-qualified name).
+  /// What a request and its answer share: the answer copies both from the request.
   /// </summary>
-  public class RequestMessage
+  public abstract class CorrelatedMessage
   {
     public string CorrelationTag { get; set; }
-
     public Guid CorrelationId { get; set; }
+  }
 
+  /// <summary>
+  /// A request to the receiver: Operation (SaveItems, PurgeItems, GetItems or DeleteCollection)
+  /// on the collection of the item type named by ItemType (an assembly-qualified name); Values
+  /// holds the items to save or the external IDs (strings) to purge.
+  /// </summary>
+  public class RequestMessage : CorrelatedMessage
+  {
     public MinorEnum Operation { get; set; }
-
     public string ItemType { get; set; }
-
     public IBooleanValue SelectionExpression { get; set; }
-
-    /// <summary>
-    /// The items to save, or the external IDs (strings) to purge.
-    /// </summary>
     public List<object> Values { get; set; }
   }
 
@@ -30,20 +30,12 @@ namespace GALVELIA.DataProvider.MassTransit
   /// The receiver's answer: its Paras hold the warnings and errors (ResponseMessages) raised while
   /// serving the request, its Values the items got.
   /// </summary>
-  public class ResponseMessage
+  public class ResponseMessage : CorrelatedMessage
   {
-    public string CorrelationTag { get; set; }
-
-    public Guid CorrelationId { get; set; }
-
     public MajorEnum Status { get; set; }
-
     public MinorEnum MinorStatus { get; set; }
-
     public string Message { get; set; }
-
     public List<object> Paras { get; set; }
-
     public List<object> Values { get; set; }
   }
 }
