@@ -193,7 +193,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 {
                     // A document with an "$err" first element is how the server reports a query
                     // failure inside a result set.
-                    if (doc.First() == null)
+                    if (doc.ElementCount == 0)
                         LoggerWrapper(MajorEnum.Error,MinorEnum.GetCollection,"Find returned an empty document from collection {0}, selection expression {1}",new object[]{collection.Name,selectionExpression},cursor.Logger);
                     else if (doc.First().Name == "$err")
                         LoggerWrapper(MajorEnum.Error, MinorEnum.GetCollection, "Find in collection {0}, selection expression {1} encountered an error", new object[] { collection.Name, selectionExpression, doc.ToString() }, cursor.Logger);
@@ -254,8 +254,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
         public override void PurgeItems( IEnumerable<ExternalIDType> externalIDs, CollectionType collection, GetSerializerDelegate getSerializer)
         {
             // The serializer here only supplies the logger and the stream seeds used for file
-            // removal.
-            var serializer = getSerializer(SerializerKind);
+            // removal: the child's, whose streams are stored under the parent's id.
+            var serializer = GetChildSerializer(collection.Parent.GetWrapperType(), collection.Parent.Logger);
             if (!LoggerWrapper(MajorEnum.Informational, MinorEnum.Start, "Started {0}", new object[]{MinorEnum.PurgeItems}, serializer.Logger))
                 return;
             MongoCollection coll = this._mongoDB[collection.Name];
@@ -274,10 +274,10 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                     {
                         // Remove matches _id against the string form of the external id, the same
                         // form GetExternalIDFromDocument splits on '_'.
-                        coll.Remove(new QueryDocument("_id", item.ToString()), RemoveFlags.Single, SafeMode.True);
+                        numDeleted += coll.Remove(new QueryDocument("_id", item.ToString()), RemoveFlags.Single, SafeMode.True).DocumentsAffected;
 						RemoveItemsStreamResolver(serializer, collection, item.ToString());
                         LoggerWrapper(MajorEnum.Informational, MinorEnum.DeleteItem, "deleted item {0}", new object[]{item}, serializer.Logger);
-                        numDeleted++;
+                        numBeingDeleted++;
                         break;
                     }
                     catch ( MongoConnectionException e)
@@ -302,8 +302,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 LoggerWrapper(MajorEnum.Warning, MinorEnum.NotFound, "Nothing deleted from {0}", new object[] { collection.Name }, serializer.Logger);
             
             LoggerWrapper(MajorEnum.Informational, MinorEnum.Debug, "{0} items actually deleted from {1}", new object[]{numDeleted,collection.Name}, serializer.Logger);
-            // numBeingDeleted is never incremented, so this audit line always reports 0 whatever
-            // numDeleted was.
+            // numDeleted counts the documents removed, numBeingDeleted the ids handled.
             LoggerWrapper(MajorEnum.Audit,MinorEnum.PurgeItems,"{0} items deleted from {1}",new object[]{numBeingDeleted, collection.Name}, serializer.Logger);
             
             return;
@@ -321,9 +320,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
             try
             {
                 var containerSerializer = GetContainerSerializer(cursor.Parent.GetWrapperType(), cursor.Logger);
-                // This uses the cursor's own Bson serializer, while GetItems uses the cached child
-                // serializer; the linear search check below uses it too.
-                var childSerializer = cursor.GetSerializer(SerializerKindEnum.Bson);
+                // The cached child serializer, as in GetItems; the linear search check below uses it too.
+                var childSerializer = GetChildSerializer(cursor.Parent.GetWrapperType(), cursor.Logger);
                 var externalID = GetExternalIdValueFromSelectionExpression(selectionExpression, childSerializer);
 
                 // The cache is purged before the database, so it is cleared even if the database
@@ -456,18 +454,16 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                         // used when the child has been stored as an embeded document
                         var clause = (BsonDocument) childSerializer.GetDataForValue(item.ChildObject);
                     
-                        // Files are written before the document update, so a failed update can
-                        // leave stored files with no matching basket entry.
-                        SaveItemsStreamResolver(childSerializer, collection, item.ParentId.ToString());
-
-                        // ParentId.ToString() on the line above already throws when ParentId is
-                        // null, so this null branch is not reached.
                         var theQuery = item.ParentId == null ? new QueryDocument() : (QueryDocument)new QueryDocument().Add("_id", item.ParentId.ToString());
 						if (theQuery.Count() == 0)
 						{
 						    collection.Logger(MajorEnum.Error,MinorEnum.Save,"You must provide either a ParentId or a selection expression with a CIP4Slice save",new object[0]);
 						    return;
 						}
+
+                        // Files are written before the document update, so a failed update can
+                        // leave stored files with no matching basket entry.
+                        SaveItemsStreamResolver(childSerializer, collection, item.ParentId.ToString());
 
                         var update = new UpdateDocument();
                         // $push appends, so saving the same child twice gives two entries in the
@@ -752,9 +748,9 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                     
                     
                 }
-                catch (DirectoryNotFoundException e)
+                catch (IOException e)
                 {
-                    // Only missing directories are caught; any other failure while opening the
+                    // A missing file (or directory) is logged; any other failure while opening the
                     // file escapes to the caller.
                     serializer.Logger(MajorEnum.Warning, MinorEnum.Unknown, "Cannot find file for property, file path is {0} - {1}", new object[] {externalID + "." + item.Key, e.Message});
                     continue;
@@ -828,6 +824,9 @@ namespace GALVELIA.DataProvider.MongoDBSlice
         {
             if (selectionExpression == null)
                 return new QueryDocument();
+            // NOT x selects the documents that x does not.
+            if (selectionExpression is LogicalExpressionType && ((LogicalExpressionType)selectionExpression).ExpressionOperator == LogicalOperatorsEnum.NOT)
+                return new QueryDocument("$nor", new BsonArray { BuildQuery((IBooleanValue)((LogicalExpressionType)selectionExpression).Operands[0], collection, serializer, logger) });
             var list = new List<object>();
             if (selectionExpression is LogicalExpressionType)
             {
@@ -855,14 +854,15 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                         query.Add("$not",expressions);
                     if ((LogicalOperatorsEnum)item == LogicalOperatorsEnum.AND)
                     {
-                        // And merges clauses into one document; two clauses on the same field
-                        // would make Add throw on the duplicate name.
+                        // And merges clauses into one document; a field that appears twice gets
+                        // both conditions: x>1 AND x<5 is {x: {$gt: 1, $lt: 5}}.
                         foreach (BsonDocument value in expressions)
                         {
                             foreach (var name in value.Names)
                             {
                                 var temp = name;
-                                query.Add(temp,value[temp]);
+                                if (query.Contains(temp) && query[temp] is BsonDocument conditions && value[temp] is BsonDocument more) conditions.AddRange(more);
+                                else query.Add(temp,value[temp]);
                             }
                         }
                     }

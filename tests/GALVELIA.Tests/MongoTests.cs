@@ -23,6 +23,21 @@ namespace GALVELIA.Tests
         public Stream Photo { get; set; }
     }
 
+    [CIP4Item(Collection = "Carts")]
+    public class Cart
+    {
+        [CIP4ExternalID]
+        public string Number { get; set; }
+        public List<CartLine> Lines { get; set; }
+    }
+
+    [CIP4Item(Collection = "CartLines")]
+    public class CartLine
+    {
+        public string Product { get; set; }
+        public int Qty { get; set; }
+    }
+
     /// <summary>
     /// The MongoDB and MongoDBSlice providers through StrongWrapper, on the MongoDB stand-in with
     /// its data in a fresh folder (a process-wide setting), one database per test.
@@ -99,6 +114,7 @@ namespace GALVELIA.Tests
                 Logical(LogicalOperatorsEnum.AND, Test(BooleanOperatorsEnum.GEQ, "Score", 3), Test(BooleanOperatorsEnum.LSS, "Score", 9)),
                 Logical(LogicalOperatorsEnum.AND, Test(BooleanOperatorsEnum.GTR, "Town", "C"), Test(BooleanOperatorsEnum.LEQ, "Town", "H"))))));
             Assert.Equal(new[] { "ann", "dirk", "eva" }, Names(players.GetItems(Logical(LogicalOperatorsEnum.OR, Test(BooleanOperatorsEnum.GTR, "Score", 8), Test(BooleanOperatorsEnum.EQL, "Town", "Gent")))));
+            Assert.Equal(new[] { "bob", "cas" }, Names(players.GetItems(Logical(LogicalOperatorsEnum.NOT, Logical(LogicalOperatorsEnum.OR, Test(BooleanOperatorsEnum.GTR, "Score", 8), Test(BooleanOperatorsEnum.EQL, "Town", "Gent"))))));
             Assert.DoesNotContain(_logged, m => m.StartsWith("Error"));
         }
 
@@ -137,6 +153,58 @@ namespace GALVELIA.Tests
             Assert.Empty(players.GetItems(Test(BooleanOperatorsEnum.EQL, "Score", 9)));
             Assert.Contains(_logged, m => m.StartsWith("Error") && m.Contains("Failed on linear search"));
             Assert.Equal(new[] { "ann", "eva" }, Names(players.GetItems(Test(BooleanOperatorsEnum.EQL, "Town", "Gent"))));
+        }
+
+        private StrongWrapper<CIP4SliceType<CartLine, Cart>> LinesOfSavedOrders()
+        {
+            new StrongWrapper<Cart>(new CIP4MongoDBConnectionAttribute { Server = "localhost", Port = 27017, Database = _database }, Log).SaveItems(new[]
+            {
+                new Cart { Number = "o1", Lines = new List<CartLine> { new CartLine { Product = "pen", Qty = 2 }, new CartLine { Product = "ink", Qty = 5 } } },
+                new Cart { Number = "o2", Lines = new List<CartLine> { new CartLine { Product = "pad", Qty = 1 } } },
+            });
+            return new StrongWrapper<CIP4SliceType<CartLine, Cart>>(new CIP4ItemAttribute { Collection = "Carts" }, new CIP4MongoDBSliceConnectionAttribute { Server = "localhost", Database = _database, Basket = "Lines" }, Log);
+        }
+
+        private static string[] Lines(IEnumerable<CIP4SliceType<CartLine, Cart>> slices)
+        {
+            return slices.Select(s => s.ParentId + ":" + (s.ChildObject == null ? "-" : ((CartLine)s.ChildObject).Product + ((CartLine)s.ChildObject).Qty)).OrderBy(l => l).ToArray();
+        }
+
+        private static IBooleanValue InOrder(string number)
+        {
+            return new BooleanExpressionType(BooleanOperatorsEnum.EQL, new List<CIValueType> { new StringAtomType(number), new StringAtomType(AtomSourceEnum.namedValue, "ExternalID") });
+        }
+
+        [Fact]
+        public void SliceChildrenAreListedAddedReplacedClearedAndPurged()
+        {
+            var lines = LinesOfSavedOrders();
+            Assert.Equal(new[] { "o1:ink5", "o1:pen2", "o2:pad1" }, Lines(lines.GetItems(null)));
+
+            lines.SaveItems(new[] { new CIP4SliceType<CartLine, Cart>(new CartLine { Product = "cap", Qty = 3 }, new ExternalIDType("o2"), null) });
+            Assert.Equal(new[] { "o2:cap3", "o2:pad1" }, Lines(lines.GetItems(InOrder("o2"))));
+
+            lines.SaveItems(new[] { new CIP4SliceType<CartLine, Cart>(new CartLine { Product = "nib", Qty = 4 }, new ExternalIDType("o1"), Test(BooleanOperatorsEnum.EQL, "Lines.Product", "ink")) });
+            lines.SaveItems(new[] { new CIP4SliceType<CartLine, Cart>(null, new ExternalIDType("o1"), Test(BooleanOperatorsEnum.EQL, "Lines.Product", "pen")) });
+            Assert.Equal(new[] { "o1:nib4" }, Lines(lines.GetItems(InOrder("o1"))));
+
+            lines.PurgeItems(InOrder("o2"), Log);
+            Assert.Equal(new[] { "o1:nib4" }, Lines(lines.GetItems(null)));
+            lines.PurgeItems(new[] { new ExternalIDType("o1") });
+            Assert.Contains(_logged, m => m.StartsWith("Audit") && m.EndsWith(": 1 items deleted from Carts"));
+            Assert.Empty(lines.GetItems(null));
+            Assert.DoesNotContain(_logged, m => m.StartsWith("Error"));
+        }
+
+        [Fact]
+        public void ASliceWithNeitherParentNorSelectionIsRefusedAndTheCollectionIsDeleted()
+        {
+            var lines = LinesOfSavedOrders();
+            lines.SaveItems(new[] { new CIP4SliceType<CartLine, Cart>(new CartLine { Product = "cap", Qty = 3 }, null, null) });
+            Assert.Contains(_logged, m => m.StartsWith("Error") && m.Contains("either a ParentId or a selection expression"));
+            Assert.Equal(3, lines.GetItems(null).Count());
+            lines.DeleteCollection();
+            Assert.Empty(lines.GetItems(null));
         }
     }
 }
