@@ -442,7 +442,6 @@ namespace GALVELIA.DataProvider.MongoDB
             foreach (var itemObject in items)
             {
                 var versionNumber = serializer.GetVersionNumber(itemObject);
-                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
 
                 // streams cannot be batched - save directly
 
@@ -458,6 +457,10 @@ namespace GALVELIA.DataProvider.MongoDB
                 }
 
                 // the batches max at 2048 inserts - be conservative and do 100
+                var dataObject = (BsonDocument)serializer.GetDataForObject(itemObject);
+                // The seeds checked above were the previous item's; this item's streams are
+                // known only now that it is serialized.
+                SaveItemsStreamResolver(serializer, collection, dataObject["_id"].ToString());
                 batch.Add(dataObject);
                 
                 // range to keep it sane

@@ -200,6 +200,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                     else
                     {
 	                    var containerValue = doc[containerSerializer.GetSerializeAsName(collection.CollectionCompoundType.Name)];
+                        // A container without a basket has no children to list.
+                        if (!((BsonDocument)containerValue).Contains(GetSerializeAsBasketName(containerSerializer, collection.CollectionCompoundType.Name))) continue;
 	                    BsonValue value = ((BsonDocument)containerValue)[GetSerializeAsBasketName(containerSerializer, collection.CollectionCompoundType.Name)];
                         // A list basket yields one slice per matching element; a single-valued
                         // basket yields at most one slice per document.

@@ -132,7 +132,7 @@ namespace GALVELIA.Tests
         }
 
         [Fact]
-        public void AStreamPropertyIsSavedAndReadBackAndAMissingOneIsNoError()
+        public void AStreamPropertyIsSavedAndReadBack()
         {
             var players = Players();
             players.SaveItems(new[] { new Player { Name = "ann", Town = "Gent", Photo = new MemoryStream(new byte[] { 1, 2, 3 }) }, new Player { Name = "bob", Town = "Gent" } });
@@ -142,7 +142,7 @@ namespace GALVELIA.Tests
                 photo.CopyTo(read);
                 Assert.Equal(new byte[] { 1, 2, 3 }, read.ToArray());
             }
-            Assert.Equal(new[] { "ann", "bob" }, Names(players.GetItems(Test(BooleanOperatorsEnum.EQL, "Town", "Gent"))));
+            Assert.Null(players.GetViaExternalID(new ExternalIDType("bob")).Photo);
         }
 
         [Fact]
@@ -161,6 +161,7 @@ namespace GALVELIA.Tests
             {
                 new Cart { Number = "o1", Lines = new List<CartLine> { new CartLine { Product = "pen", Qty = 2 }, new CartLine { Product = "ink", Qty = 5 } } },
                 new Cart { Number = "o2", Lines = new List<CartLine> { new CartLine { Product = "pad", Qty = 1 } } },
+                new Cart { Number = "o3" },
             });
             return new StrongWrapper<CIP4SliceType<CartLine, Cart>>(new CIP4ItemAttribute { Collection = "Carts" }, new CIP4MongoDBSliceConnectionAttribute { Server = "localhost", Database = _database, Basket = "Lines" }, Log);
         }
