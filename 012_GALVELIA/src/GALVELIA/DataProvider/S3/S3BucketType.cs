@@ -107,22 +107,26 @@ namespace GALVELIA.DataProvider.S3
                         {
                             cursor.Marker = entry.Key;
 
-                            GetItem(entry.Key, result, selectionExpression, cursor.GetSerializer(SerializerKindEnum.Xml));
+                            // A key deleted since the listing is skipped, and the rest of the page
+                            // is still read.
+                            try
+                            {
+                                GetItem(entry.Key, result, selectionExpression, cursor.GetSerializer(SerializerKindEnum.Xml));
+                            }
+                            catch (System.Net.WebException webEx)
+                            {
+                                if (!NotFound(webEx, cursor.Logger))
+                                    throw;
+                            }
                         }
                     }
             }
             catch (System.Net.WebException webEx)
             {
-                // A web exception whose inner exception is a 404 is swallowed, and the items
-                // gathered so far are returned. Every other web exception is logged and rethrown.
-                if (!(webEx.InnerException != null &&
-                    webEx.InnerException is System.Net.WebException &&
-                    webEx.InnerException.Message == "The remote server returned an error: (404) Not Found."))
-                {
-                    LoggerWrapper(MajorEnum.Warning, MinorEnum.Unknown, "The S3 server returned an error 404 (not found)",
-                        new object[] { webEx.Message }, cursor.Logger);
+                // A web exception whose inner exception is a 404 is logged and swallowed, and the
+                // items gathered so far are returned. Every other web exception is rethrown.
+                if (!NotFound(webEx, cursor.Logger))
                     throw;
-                }
             }
 
             return result;
@@ -275,6 +279,17 @@ namespace GALVELIA.DataProvider.S3
         #endregion
 
         #region private methods
+
+        private bool NotFound(System.Net.WebException webEx, LoggerDelegate logger)
+        {
+            if (!(webEx.InnerException != null &&
+                webEx.InnerException is System.Net.WebException &&
+                webEx.InnerException.Message == "The remote server returned an error: (404) Not Found."))
+                return false;
+            LoggerWrapper(MajorEnum.Warning, MinorEnum.Unknown, "The S3 server returned an error 404 (not found)",
+                new object[] { webEx.Message }, logger);
+            return true;
+        }
 
         private void GetItem(string externalID, List<object> result, IBooleanValue selectionExpression,
             ISerializerType serializer)
