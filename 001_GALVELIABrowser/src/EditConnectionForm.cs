@@ -9,7 +9,7 @@ using GALVELIA.Simple;
 namespace GALVELIA.Browser
 {
 	/// <summary>
-	/// Edits the view's DataConnection in place, and edits take effect immediately. Cancel does not
+	/// Edits the view's Connection in place, and edits take effect immediately. Cancel does not
 	/// restore the earlier settings.
 	/// </summary>
 	public class EditConnectionForm : Form
@@ -48,6 +48,7 @@ namespace GALVELIA.Browser
 					this.View.CollectionName = value;
 				}
 			}
+			[TypeConverter(typeof(GALVELIA.Common.GenericTypeConverter))]
 			public CIP4ConnectionAttribute Connection
 			{
 				get;
@@ -62,13 +63,13 @@ namespace GALVELIA.Browser
 			{
 				this.View = view;
 				this.Collection = view.CollectionName;
-				view.DataConnection = (CIP4ConnectionAttribute)Activator.CreateInstance(connectionType);
-				this.Connection = view.DataConnection;
+				view.Connection = (CIP4ConnectionAttribute)Activator.CreateInstance(connectionType);
+				this.Connection = view.Connection;
 			}
 			public ConnectionWrapper(ViewType view)
 			{
 				this.View = view;
-				this.Connection = view.DataConnection;
+				this.Connection = view.Connection;
 			}
 		}
 		private ToolStrip toolStrip1;

@@ -79,7 +79,7 @@ namespace GALVELIA.Browser
                 try
                 {
                     string logFile = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)
-                                     + string.Format("\\{0}{1}.log",
+                                     + Path.DirectorySeparatorChar + string.Format("{0}{1}.log",
                                                      "GALVELIA.Browser",
                                                      count == 0
                                                          ? string.Empty

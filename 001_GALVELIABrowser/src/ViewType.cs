@@ -341,11 +341,8 @@ namespace GALVELIA.Browser
             MethodInfo ieGetEnumerator = genInterfaceIE.GetMethod("GetEnumerator");
 
             Type genInterfaceIEnum = typeof(IEnumerator<>).MakeGenericType(tArgs);
-            // GetInterfaces()[1] is taken to be the non-generic IEnumerator, which declares
-            // MoveNext; IEnumerator<T> itself declares only Current. This depends on the order
-            // reflection reports the interfaces (IDisposable, then IEnumerator), so a different
-            // order breaks enumeration.
-            MethodInfo ieMoveNext = genInterfaceIEnum.GetInterfaces()[1].GetMethod("MoveNext");
+            // MoveNext is declared by the non-generic IEnumerator; IEnumerator<T> declares only Current.
+            MethodInfo ieMoveNext = typeof(System.Collections.IEnumerator).GetMethod("MoveNext");
             PropertyInfo ieCurrent = genInterfaceIEnum.GetProperty("Current");
 
             object s = mInfo.Invoke(this.GetStrongWrapper(), args2);
@@ -363,7 +360,7 @@ namespace GALVELIA.Browser
             Type[] tArgs = { this.GetViewType() };
             Type template = typeof(StrongWrapper<>);
             Type target = template.MakeGenericType(tArgs);
-            MethodInfo mInfo = target.GetMethod("SaveItems");
+            MethodInfo mInfo = target.GetMethod("SaveItems", new Type[] { typeof(IEnumerable<>).MakeGenericType(tArgs), typeof(LoggerDelegate) });
 
             Type genList = typeof(List<>).MakeGenericType(tArgs);
             var aMethod = genList.GetMethod("Add");
@@ -384,7 +381,7 @@ namespace GALVELIA.Browser
             Type[] tArgs = { this.GetViewType() };
             Type template = typeof(StrongWrapper<>);
             Type target = template.MakeGenericType(tArgs);
-            MethodInfo mInfo = target.GetMethod("PurgeItems");
+            MethodInfo mInfo = target.GetMethod("PurgeItems", new Type[] { typeof(IEnumerable<ExternalIDType>), typeof(LoggerDelegate) });
 
             Type genList = typeof(List<>).MakeGenericType(tArgs);
             var aMethod = genList.GetMethod("Add");
@@ -394,7 +391,7 @@ namespace GALVELIA.Browser
                 aMethod.Invoke(list, new object[] { item });
             }
 
-            object[] args = { list, Logger };
+            object[] args = { ((StrongWrapperBase)this.GetStrongWrapper()).ExternalIdsForItems(items), Logger };
             mInfo.Invoke(this.GetStrongWrapper(), args);
         }
 
