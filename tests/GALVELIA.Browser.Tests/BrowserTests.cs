@@ -196,6 +196,14 @@ namespace GALVELIA.Browser.Tests
         }
 
         [Fact]
+        public void Views_AreSerializedByTheReadyMadeXmlAssembly()
+        {
+            Assembly serializers = ViewType.Wrapper.GetSerializer(SerializerKindEnum.Xml).SerializerType.Assembly;
+
+            Assert.NotNull(serializers.GetType("GALVELIA.Serializer.CIP4ConnectionItemType_Serializer"));
+        }
+
+        [Fact]
         public void AssemblyProperties_ShowTheViewsAssembly()
         {
             ViewType view = AddView();
