@@ -391,7 +391,7 @@ namespace GALVELIA.Browser
                 aMethod.Invoke(list, new object[] { item });
             }
 
-            object[] args = { ((StrongWrapperBase)this.GetStrongWrapper()).ExternalIdsForItems(items), Logger };
+            object[] args = { ((StrongWrapperBase)this.GetStrongWrapper()).ExternalIdsForItems((IEnumerable<object>)list), Logger };
             mInfo.Invoke(this.GetStrongWrapper(), args);
         }
 
