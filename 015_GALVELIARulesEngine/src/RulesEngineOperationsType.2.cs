@@ -406,11 +406,19 @@ namespace GALVELIA.RulesEngine
             m_Owner.SetValue.Invoke("CreateItem", itemType.ToString(), m_Owner);
         }
 
+        /// <summary>
+        /// severity may be a MajorEnum, its number or its name, such as "Warning"; the name is
+        /// matched ignoring case.
+        /// </summary>
+        static MajorEnum Severity(object severity)
+        {
+            return (MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true);
+        }
+
         public void ADDMESSAGE(object messageNumber, object organizationDomain, object severity, object message, object parameter1, object parameter2, object parameter3)
         {
-            // severity may be a MajorEnum, its number or its name, such as "Warning". A null
-            // message throws.
-            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0, 
+            // A null message throws.
+            m_Owner.Logger(Severity(severity), (MinorEnum)0, 
                             message.ToString(),
                             new[] { organizationDomain, parameter1, parameter2, parameter3 });
 
@@ -418,14 +426,14 @@ namespace GALVELIA.RulesEngine
 
         public void ADDITEMMESSAGE(object severity, object message)
         {
-            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0, 
+            m_Owner.Logger(Severity(severity), (MinorEnum)0, 
                             message.ToString(),
                             new object[] { });
         }
 
         public void ADDPROPERTYMESSAGE(object severity, object message, object propertyName)
         {
-            m_Owner.Logger((MajorEnum)Enum.Parse(typeof(MajorEnum), severity.ToString(), true), (MinorEnum)0,
+            m_Owner.Logger(Severity(severity), (MinorEnum)0,
                             message.ToString(),
                             new[] { propertyName });
         }
