@@ -104,7 +104,7 @@ namespace GALVELIA.Common
 
         private static List<string> SearchedPaths()
         {
-            List<string> paths = new List<string> { Path.GetDirectoryName(typeof(Globals).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory };
+            List<string> paths = new List<string> { CIP4Bin, AppDomain.CurrentDomain.BaseDirectory };
             lock (AssemblyPaths)
                 paths.AddRange(AssemblyPaths);
             return paths.Where(p => !string.IsNullOrEmpty(p)).Distinct().ToList();
