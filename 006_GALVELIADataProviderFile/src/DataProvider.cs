@@ -289,7 +289,7 @@ namespace GALVELIA.DataProvider.File
                         // The version check reads the stored copy and compares version numbers. An
                         // item older than the stored one is reported, and the whole save stops
                         // only if the logger answers Abort.
-                        FileInfo out_file = new FileInfo(path + Path.DirectorySeparatorChar + EscapeExternalID(serializer.GetExternalID(o).ToString()) + "." + this.GetFileExtension());
+                        FileInfo out_file = new FileInfo(Path.Combine(path, EscapeExternalID(serializer.GetExternalID(o).ToString()) + "." + this.GetFileExtension()));
                         if (out_file.Exists)
                         {
                             object existingItem = this.ReadObject(out_file, serializer);
@@ -317,13 +317,13 @@ namespace GALVELIA.DataProvider.File
                                 // Compressed data is written to "<id>.data". This matches
                                 // GetFileExtension, which returns "data" whenever compression is
                                 // on.
-                                FileStream myFile = new FileStream(path + Path.DirectorySeparatorChar + EscapeExternalID(serializer.GetExternalID(o).ToString()) + ".data", System.IO.FileMode.Create, FileAccess.ReadWrite);
+                                FileStream myFile = new FileStream(Path.Combine(path, EscapeExternalID(serializer.GetExternalID(o).ToString()) + ".data"), System.IO.FileMode.Create, FileAccess.ReadWrite);
                                 bwx = new BinaryWriter(myFile);
                                 bwx.Write(SerializerBaseType.Compress(serializer.GetDataForObject(o).ToString()));
                             }
                             else
                             {
-                                sw = new StreamWriter(path + Path.DirectorySeparatorChar + EscapeExternalID(serializer.GetExternalID(o).ToString()) + "." + this.GetFileExtension());
+                                sw = new StreamWriter(Path.Combine(path, EscapeExternalID(serializer.GetExternalID(o).ToString()) + "." + this.GetFileExtension()));
                                 sw.Write(serializer.GetDataForObject(o));
                                 sw.Close();
                             }
