@@ -53,7 +53,7 @@ namespace GALVELIA.Tests
 
         private StrongWrapper<Person> Wrapper(string kind)
         {
-            return new StrongWrapper<Person>(Connection(kind), Log) { PageSize = 2 };
+            return Wrapper(Connection(kind));
         }
 
         private static BooleanExpressionType TownIs(string town)
