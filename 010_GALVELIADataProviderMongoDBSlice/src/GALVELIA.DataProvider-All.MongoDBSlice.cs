@@ -201,8 +201,7 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                     {
 	                    var containerValue = doc[containerSerializer.GetSerializeAsName(collection.CollectionCompoundType.Name)];
                         // A container without a basket has no children to list.
-                        if (!((BsonDocument)containerValue).Contains(GetSerializeAsBasketName(containerSerializer, collection.CollectionCompoundType.Name))) continue;
-	                    BsonValue value = ((BsonDocument)containerValue)[GetSerializeAsBasketName(containerSerializer, collection.CollectionCompoundType.Name)];
+	                    if (!((BsonDocument)containerValue).TryGetValue(GetSerializeAsBasketName(containerSerializer, collection.CollectionCompoundType.Name), out BsonValue value)) continue;
                         // A list basket yields one slice per matching element; a single-valued
                         // basket yields at most one slice per document.
                         if (value is BsonArray)
