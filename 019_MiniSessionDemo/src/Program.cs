@@ -43,7 +43,7 @@ namespace MiniSessionDemo
         static void Run(object state)
         {
             ThreadContextType context = (ThreadContextType)state;
-            StrongWrapper<Person> wrapper = new StrongWrapper<Person>(context.Connection, Log);
+            StrongWrapper<Person> wrapper = new StrongWrapper<Person>(context.Connection, Globals.DefaultLogger);
             List<Person> people = Enumerable.Range(context.StartingId, 10).Select(id => new Person
             {
                 name = context.Title + "-" + id,
@@ -58,13 +58,6 @@ namespace MiniSessionDemo
             List<Person> read = wrapper.GetItems(null).Where(p => p.Tags.Contains(context.Title)).ToList();
             Console.WriteLine("{0}: saved {1}, read back {2}: {3}", context.Title, people.Count, read.Count,
                 string.Join(", ", read.OrderBy(p => p.name).Select(p => p.name + " " + p.Address.GetType().Name + " " + (p.Address is USAddress ? ((USAddress)p.Address).Zip.ToString() : p.Address is EUAddress ? ((EUAddress)p.Address).PostCode : p.Address.City))));
-        }
-
-        static LoggerResponseEnum Log(MajorEnum status, MinorEnum minorStatus, string message, params object[] paras)
-        {
-            if (status <= MajorEnum.Warning)
-                Console.Error.WriteLine("{0} {1}: {2}", status, minorStatus, paras == null || paras.Length == 0 ? message : string.Format(message, paras));
-            return LoggerResponseEnum.keepGoing;
         }
     }
 
