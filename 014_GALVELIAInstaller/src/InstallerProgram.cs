@@ -39,7 +39,7 @@ namespace GALVELIA.Installer
             _startTime = DateTime.Now;
             // The log is opened in append mode on the desktop, so runs add to the same file;
             // CheckArgs prints this same path under help.
-            _logFile = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + string.Format("\\{0}.log", Appname), true);
+            _logFile = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Appname + ".log"), true);
             // Routes framework logging through Logger, so its messages get the same level filter,
             // console colours and log file as this program's own.
             Globals.DefaultLogger = Logger;
@@ -380,8 +380,10 @@ namespace GALVELIA.Installer
             // the loop below run.
             if (!Int32.TryParse(GetValueOrDefault("Port", "27017"), out port))
             {
-                // The loop repeats while port is 0. An entry of 0 is mapped to 27017, which ends
-                // it; input that does not parse leaves port at 0 and the prompt repeats.
+                // The bad Port value is dropped, so GetValue asks on the console. The loop repeats
+                // while port is 0. An entry of 0 is mapped to 27017, which ends it; input that
+                // does not parse leaves port at 0 and the prompt repeats.
+                _options.ParameterValues.Remove("Port");
                 while (port == 0)
                 {
                     Console.WriteLine("You must provide an integer - if you provide 0, it will use the default value which is 27017");
@@ -1066,7 +1068,7 @@ namespace GALVELIA.Installer
                 Console.WriteLine(Parser.UsageInfo.GetOptionsAsString(GetWidth() - 2));
                 Console.WriteLine("Defaults:");
                 Console.WriteLine(_options.ToString());
-                Console.WriteLine(string.Format("Logging to {0}", Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + string.Format("\\{0}.log", Appname)));
+                Console.WriteLine(string.Format("Logging to {0}", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Appname + ".log")));
                 // Help only prints usage and defaults; returning false stops Main with exit code
                 // 8000.
                 ret = false;

@@ -40,26 +40,31 @@ namespace GALVELIA.Tests
             return Path.Combine(new[] { _home }.Concat(parts).ToArray());
         }
 
-        private static (int Code, string Output) Start(string fileName, string arguments, string directory, IDictionary<string, string> settings)
+        private static (int Code, string Output) Start(string fileName, string arguments, string directory, IDictionary<string, string> settings, string input = "")
         {
             var start = new ProcessStartInfo(fileName, arguments) { WorkingDirectory = directory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var setting in settings)
                 start.Environment[setting.Key] = setting.Value;
             using (Process p = Process.Start(start))
             {
+                p.StandardInput.Write(input);
                 p.StandardInput.Close();
                 var error = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return (p.ExitCode, output + error.Result);
+                var output = p.StandardOutput.ReadToEndAsync();
+                if (!p.WaitForExit(30000))
+                {
+                    p.Kill(true);
+                    Assert.Fail(fileName + " " + arguments + " did not end within 30 s");
+                }
+                return (p.ExitCode, output.Result + error.Result);
             }
         }
 
-        private (int Code, string Output) Run(string commandLine)
+        private (int Code, string Output) Run(string commandLine, string input = "")
         {
             _settings["HOME"] = _home;
             _settings["XDG_CONFIG_HOME"] = Home(".config");
-            return Start("dotnet", Path.Combine(AppContext.BaseDirectory, "GALVELIA.Installer.dll") + " " + commandLine, _home, _settings);
+            return Start("dotnet", Path.Combine(AppContext.BaseDirectory, "GALVELIA.Installer.dll") + " " + commandLine, _home, _settings, input);
         }
 
         private static string FindOnPath(string program)
@@ -179,6 +184,20 @@ namespace GALVELIA.Tests
             Assert.Contains("Cassandra\tCassandra:items\tCassandra: Keyspace=cip4ks; ColumnFamily=items;", Run("/a list").Output);
         }
 
+        private void CreateMongoDatabase(string url)
+        {
+            _settings["GALVELIA_MONGODB_DATA"] = Home("mongo");
+            Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", Home("mongo"));
+            try
+            {
+                MongoServer.Create(url)["cip4db"]["things"].Save(new BsonDocument("_id", 1), SafeMode.True);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", null);
+            }
+        }
+
         [Fact]
         public void MongoDBIsSavedOnlyWhenItsDatabaseExists()
         {
@@ -186,17 +205,25 @@ namespace GALVELIA.Tests
             Assert.Contains("Unable to connect to mongo at localhost:27017", Run("/a add /t MongoDB /p Database:cip4db").Output);
             Assert.Contains("There are no installed connections", Run("/a list").Output);
 
-            Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", Home("mongo"));
-            try
-            {
-                MongoServer.Create("mongodb://localhost:27017")["cip4db"]["things"].Save(new BsonDocument("_id", 1), SafeMode.True);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GALVELIA_MONGODB_DATA", null);
-            }
+            CreateMongoDatabase("mongodb://localhost:27017");
             Assert.Contains("Created connection for MongoDB", Run("/a add /t MongoDB /p Database:cip4db").Output);
             Assert.Contains("MongoDB\tMongoDB:localhost.cip4db\tMongoDB: Server=localhost; Port=27017; Database=cip4db;", Run("/a list").Output);
+        }
+
+        [Fact]
+        public void ANonIntegerMongoDBPortIsAskedForOnTheConsole()
+        {
+            CreateMongoDatabase("mongodb://localhost:27018");
+            Assert.Contains("enter Port", Run("/a add /t MongoDB /p Database:cip4db /p Port:abc", "27018\n").Output);
+            Assert.Contains("MongoDB: Server=localhost; Port=27018; Database=cip4db;", Run("/a list").Output);
+        }
+
+        [Fact]
+        public void TheLogIsWrittenInTheDesktopFolder()
+        {
+            Directory.CreateDirectory(Home("Desktop"));
+            Assert.Contains("Logging to " + Home("Desktop", "GALVELIA.Installer.log"), Run("/?").Output);
+            Assert.Contains("Starting GALVELIA.Installer", File.ReadAllText(Home("Desktop", "GALVELIA.Installer.log")));
         }
     }
 }
