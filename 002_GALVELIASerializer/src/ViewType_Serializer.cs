@@ -72,7 +72,7 @@ namespace GALVELIA.Serializer
         public static ExternalIDType GetExternalID(BsonDocument propDoc)
         {
             // A missing or non-string ExternalID falls back to the empty string.
-            return ExternalIDType.ExternalIDFromParts(new List<object>{ StringValue(propDoc["ExternalID"], string.Empty)});
+            return ExternalIDType.ExternalIDFromParts(new List<object>{ StringValue(GetValueFromDoc("ExternalID", propDoc), string.Empty)});
         }
 
         public static ExternalIDType GetExternalIDForObject(ViewType value)
