@@ -79,17 +79,32 @@ namespace GALVELIA.Item
 			// [a,b] and [b,a].
 			if (common.Count == one.Count && one.Count == two.Count)
 				return;
+			var usedInTwo = new bool[two.Count];
 			var deletions = new List<TT>();
-			foreach (var item in one)
+			var deletedAt = new List<int>();
+			for (int i = 0; i < one.Count; i++)
 			{
-				if (!common.Any(t2 => isEqual.Equals(item, t2)))
-					deletions.Add(item);
+				int at = -1;
+				for (int j = 0; j < two.Count && at < 0; j++)
+					if (!usedInTwo[j] && isEqual.Equals(one[i], two[j]))
+						at = j;
+				if (at < 0)
+				{
+					deletions.Add(one[i]);
+					deletedAt.Add(i);
+				}
+				else
+					usedInTwo[at] = true;
 			}
 			var adds = new List<TT>();
-			foreach (var item in two)
+			var addedAt = new List<int>();
+			for (int j = 0; j < two.Count; j++)
 			{
-				if (!common.Any(t2 => isEqual.Equals(item, t2)))
-					adds.Add(item);
+				if (!usedInTwo[j])
+				{
+					adds.Add(two[j]);
+					addedAt.Add(j);
+				}
 			}
 			List<TT> addValues =  new List<TT>();
 			List<int> addedIndexes = new List<int>();
@@ -98,14 +113,13 @@ namespace GALVELIA.Item
 			{
 				var value1 = item;
 				addValues.Add(value1);
-				// IndexOf uses default equality, not isEqual, so an item that matches only by
-				// comparer yields -1; a duplicate yields its first position.
-				addedIndexes.Add(two.IndexOf(value1));
+				// The position recorded is the one the item was matched at in two.
+				addedIndexes.Add(addedAt[addValues.Count - 1]);
 			}
 			foreach (var item in deletions)
 			{
 				var value1 = item;
-				deletedIndexes.Add(one.IndexOf(value1));
+				deletedIndexes.Add(deletedAt[deletedIndexes.Count]);
 			}
 
 			if (!Versions.ContainsKey(_version))
