@@ -155,8 +155,8 @@ namespace GALVELIA.Item
         /// <summary>
         /// Records a keyed collection. Keys only in the old dictionary are kept with their old
         /// values under the property name; keys only in the new one are listed under
-        /// "_deleteThese". Keys present in both are not compared, so changed values under a shared
-        /// key are not recorded.
+        /// "_deleteThese". Keys present in both whose values differ are recorded in both places,
+        /// with the old value kept.
         /// </summary>
         public void MakeDictionaryDelta<TK, TT>(string propertyName, Dictionary<TK, TT> newValues, Dictionary<TK, TT> oldValues,
             IEqualityComparer<TT> isEqual, SerializeToDataDelegate serializeToXElement)
@@ -166,10 +166,10 @@ namespace GALVELIA.Item
             // serializeToXElement is not applied.
             var adds = (newValues == null)
                 ? oldValues.ToDictionary(kvp => kvp.Key, kvp => kvp.Value as object)
-                : (oldValues != null) ? oldValues.Where(kvp => !newValues.ContainsKey(kvp.Key)).ToDictionary(kvp => kvp.Key, kvp => (serializeToXElement == null ? (object)kvp.Value : ((SerializeToDataDelegate)serializeToXElement)(kvp.Value, null))) : new Dictionary<TK, object>();
+                : (oldValues != null) ? oldValues.Where(kvp => !newValues.ContainsKey(kvp.Key) || !isEqual.Equals(newValues[kvp.Key], kvp.Value)).ToDictionary(kvp => kvp.Key, kvp => (serializeToXElement == null ? (object)kvp.Value : ((SerializeToDataDelegate)serializeToXElement)(kvp.Value, null))) : new Dictionary<TK, object>();
             var deletes = (newValues == null)
                 ? new List<TK>()
-                : (oldValues != null) ? newValues.Keys.Where(key => !oldValues.ContainsKey(key)).ToList() : newValues.Keys.ToList();
+                : (oldValues != null) ? newValues.Keys.Where(key => !oldValues.ContainsKey(key) || !isEqual.Equals(newValues[key], oldValues[key])).ToList() : newValues.Keys.ToList();
             // Returning here leaves Versions untouched, unlike MakeMvDelta.
             if (deletes.Count == 0 && adds.Count == 0) return; // no changes as neither contains anything
             if (!Versions.ContainsKey(_version))
