@@ -575,9 +575,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
             }
             if (slice.ChildObject != null) 
             {
-                // A child is rejected only when its type derives from the basket type; an exact
-                // match or an unrelated type passes.
-                if (slice.ChildObject.GetType().IsSubclassOf(_basketType))
+                // A child is rejected unless its type is the basket type or derives from it.
+                if (!_basketType.IsAssignableFrom(slice.ChildObject.GetType()))
                 {
                     collection.Logger(MajorEnum.Error, MinorEnum.Validate, "The slice childObject type {0} does not agree with the basket type {1}", new object[] { slice.ChildObject.GetType().FullName, collection.CollectionCompoundType.FullName});
                     return false;                    
@@ -592,6 +591,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
         {
             if (selectionExpression == null)
                 return null;
+            if (!(selectionExpression is LogicalExpressionType) && !(selectionExpression is BooleanExpressionType))
+                return selectionExpression;
 
             if (selectionExpression is LogicalExpressionType) 
             {
@@ -1045,8 +1046,8 @@ namespace GALVELIA.DataProvider.MongoDBSlice
             if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.namedValue)
             {
                 string jsonPath = JsonTypedPath(((AtomType)selectionExpression).AtomName,collection);
-                // A property atom is compared with the string "true", not the boolean true.
-                jsonQuery.Add(serializer.GetSerializeAsName(jsonPath),"true");
+                // A property atom is compared with the boolean true.
+                jsonQuery.Add(serializer.GetSerializeAsName(jsonPath), BsonBoolean.True);
             }
             else if (((AtomType)selectionExpression).AtomSource == AtomSourceEnum.literal)
             {
