@@ -185,11 +185,11 @@ namespace GALVELIA.DataProvider.S3
                 try
                 {
                     var finished = false;
+                    // The marker moves past each listed key, so a key whose delete failed is not
+                    // listed again. Emptying ends when a listing comes back with no entries.
+                    var marker = string.Empty;
                     while (!finished)
                     {
-                        // The marker stays empty on every pass because deleted keys drop out of
-                        // the listing. Emptying ends when a listing comes back with no entries.
-                        var marker = string.Empty;
 
 
                         using (var listResponse = _connection.listBucket(BucketCollection.ExternalIDGuid().ToString(), null, marker, BUCKETPAGESIZE, null))
@@ -198,6 +198,7 @@ namespace GALVELIA.DataProvider.S3
 
                             foreach (ListEntry entry in listResponse.Entries)
                             {
+                                marker = entry.Key;
                                 using (var response = _connection.delete(BucketCollection.ExternalIDGuid().ToString(), entry.Key, null))
                                 {
                                     if (response.Status != System.Net.HttpStatusCode.NoContent)
