@@ -89,10 +89,13 @@ namespace GALVELIA.Installer
 
                     // Overwrites the script with the text returned by the processor, which has the
                     // placeholders filled in; on a failed command that text is empty, so the file
-                    // ends up blank.
-                    var outputwriter = new StreamWriter(databaseName + ".sql");
-                    outputwriter.Write(parsed);
-                    outputwriter.Close();
+                    // is left as it was.
+                    if (!string.IsNullOrEmpty(parsed))
+                    {
+                        var outputwriter = new StreamWriter(databaseName + ".sql");
+                        outputwriter.Write(parsed);
+                        outputwriter.Close();
+                    }
                 }
                 catch (Exception e)
                 {
