@@ -298,11 +298,13 @@ namespace GALVELIA.RulesEngine
 						logger(MajorEnum.Error, (MinorEnum)49, "The operands for the {0} operator must both be arithmetic: {1}", this.ExpressionOperator.ToString(), this.ToString());
 					else
 					{
-						// The results of the operand checks are not combined with result. Only
-						// errors logged through the local logger, or a failed SetCheck, make this
-						// method return false.
-						Operands[0].Check(data);
-						Operands[1].Check(data);
+						// The results of the operand checks are combined with result. A failed
+						// operand check, errors logged through the local logger, or a failed
+						// SetCheck make this method return false.
+						if (!Operands[0].Check(data))
+							result = false;
+						if (!Operands[1].Check(data))
+							result = false;
 					}
                     break;
 
