@@ -51,7 +51,7 @@ namespace GALVELIA.RulesEngine
 					else if (this is DateTimeAtomType)
 						result = "'" + XmlConvert.ToString(DateTime.Parse(ToString()), Globals.DateTimeSerializationMode) + "'";
 					else if (this is StringAtomType)
-						result = "'" + ToString().Trim('"') + "'";
+						result = "'" + ToString().Trim('"').Replace("'", "''") + "'";
 					else
 						result = ToString();
 					break;
@@ -65,7 +65,7 @@ namespace GALVELIA.RulesEngine
 							op, ToString());
 					}
 					else if (this is DateTimeAtomType || this is StringAtomType)
-						result = "'" + ToString().Trim('"') + "'";
+						result = "'" + ToString().Trim('"').Replace("'", "''") + "'";
 					else
 						result = ToString();
 					break;
@@ -299,12 +299,12 @@ namespace GALVELIA.RulesEngine
 			//this refers to a property in the rules collection...
 			if (AtomSource == AtomSourceEnum.parameter)
 			{
-				// A parameter name that is not present falls through to the "unknown source type"
-				// exception below, rather than returning false.
+				// A parameter name that is not present returns false.
 				if (data.Parameters.ContainsKey(AtomName))
 				{
 					return data.Parameters.Remove(AtomName);
 				}
+				return false;
 			}
 			else if (AtomSource == AtomSourceEnum.namedValue)
 			{
@@ -422,13 +422,13 @@ namespace GALVELIA.RulesEngine
 			//regex for named value is weird, different.
 			System.Text.RegularExpressions.Regex rx = null;
 			// Named values match the unbound-variable words only at the start of the name, and
-			// only the matched prefix is replaced. Other sources replace every occurrence anywhere
+			// only the matched prefix is replaced. Other sources replace every whole-word occurrence
 			// in the name; for example "this/@Color" with the qualified name "p" becomes
 			// "p/@Color".
 			if (AtomSource == AtomSourceEnum.namedValue)
-				rx = new System.Text.RegularExpressions.Regex(@"^(" + AtomType.UNBOUNDVARIABLEPATTERN + @")");
+				rx = new System.Text.RegularExpressions.Regex(@"^(" + AtomType.UNBOUNDVARIABLEPATTERN + @")\b");
 			else
-				rx = new System.Text.RegularExpressions.Regex(AtomType.UNBOUNDVARIABLEPATTERN);
+				rx = new System.Text.RegularExpressions.Regex(@"\b(" + AtomType.UNBOUNDVARIABLEPATTERN + @")\b");
 			System.Text.RegularExpressions.Match match = rx.Match(AtomName);
 			if (AtomSource == AtomSourceEnum.namedValue && match.Success)
 			{
