@@ -259,8 +259,8 @@ namespace GALVELIA.RulesEngine
                     {
                         // Operands are checked only when the count and both operand types have
                         // passed.
-                        Operands[0].Check(data);
-                        Operands[1].Check(data);
+                        result = Operands[0].Check(data) && result;
+                        result = Operands[1].Check(data) && result;
                     }
 
                     break;
@@ -338,7 +338,7 @@ namespace GALVELIA.RulesEngine
             switch (ExpressionOperator)
             {
                 case DateTimeOperatorsEnum.ADDDAYS:
-                    return "(" + opStrings[0] + ")+" + opStrings[1];
+                    return "(" + opStrings[0] + ").valueOf()+(86400000*(" + opStrings[1] + "))";
 
                 case DateTimeOperatorsEnum.ADDHOURS:
                     // JavaScript dates are measured in milliseconds, and one hour is 3600000 ms:
