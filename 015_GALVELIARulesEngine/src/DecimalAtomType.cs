@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Xml.Linq;
 using System.Xml;
+using System.Globalization;
 using GALVELIA.Common;
 
 namespace GALVELIA.RulesEngine
@@ -80,9 +81,10 @@ namespace GALVELIA.RulesEngine
             if (!string.IsNullOrEmpty(element.Value))
             {
                 decimal parsedValue;
-                // Parsing uses the current culture, the same as the ToString call that writes the
-                // value, so a saved file reads back the same only under a matching culture.
-                if (!decimal.TryParse(element.Value, out parsedValue))
+                // Parsing uses the invariant culture, the same as the ToString call that writes the
+                // value; values saved earlier under the current culture are still accepted.
+                if (!decimal.TryParse(element.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue)
+                    && !decimal.TryParse(element.Value, out parsedValue))
                 {
                     throw new ArgumentException(string.Format("attempting to initialize an arithmetic atom " +
                     "with {0} failed because " + "the value was not recognized as a numeric value", element));
@@ -151,7 +153,7 @@ namespace GALVELIA.RulesEngine
             {
                 // A null value writes an empty element, which the XElement constructor reads back
                 // as a null value.
-                xwrtr.WriteValue(AtomValue.ToString());
+                xwrtr.WriteValue(AtomValue.Value.ToString(CultureInfo.InvariantCulture));
             }
 
             xwrtr.WriteEndElement();
