@@ -49,9 +49,10 @@ namespace GALVELIA.RulesEngine
 			if (!String.IsNullOrEmpty(element.Value))
 				{
 				double b;
-				// Parses with the current culture, so "1.5" can fail where the decimal separator
-				// is a comma. XmlFor writes with the same culture.
-				if (!Double.TryParse(element.Value, out b))
+				// Parses with the invariant culture, falling back to the current culture for
+				// values written before. XmlFor writes with the invariant culture.
+				if (!Double.TryParse(element.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out b)
+				    && !Double.TryParse(element.Value, out b))
 					throw new ArgumentException(string.Format("attempting to initialize an arithmetic atom with {0} failed because " +
 					                                          "the value was not recognized as a numeric value", element));
 				AtomValue = b;
@@ -96,7 +97,7 @@ namespace GALVELIA.RulesEngine
 				xwrtr.WriteAttributeString("xmlns", RuleXmlNS);
 			XmlFor(xwrtr);
 			if (AtomValue != null)
-				xwrtr.WriteValue(AtomValue.ToString());
+				xwrtr.WriteValue(AtomValue.Value.ToString(CultureInfo.InvariantCulture));
 			xwrtr.WriteEndElement();
 			}
 
