@@ -112,9 +112,9 @@ namespace GALVELIA.RulesEngine
         public override CIValueType Clone()
         {
             if (AtomSource == AtomSourceEnum.literal)
-                return new SetAtomType(this.AtomValue);
+                return new SetAtomType(this.AtomValue) { ElementType = this.ElementType };
             else
-                return new SetAtomType(this.AtomSource, AtomName);
+                return new SetAtomType(this.AtomSource, AtomName) { ElementType = this.ElementType };
         }
         public override string ToString(ExpressionFormatEnum format)
         {
