@@ -162,10 +162,10 @@ namespace GALVELIA.RulesEngine
                 case AtomSourceEnum.literal:
                     {
                         object val = Evaluate(new RulesEngineDataPacket());
-                        // The JavaScript form adds no escaping, so a quote inside the value ends
-                        // up in the output unchanged.
+                        // The JavaScript form escapes backslashes and single quotes inside the
+                        // value.
                         if (val != null)
-                            return "'" + val + "'";
+                            return "'" + val.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'";
                         else
                             throw new System.Data.InvalidExpressionException("Cannot evaluate boolean literal.");
                     }
