@@ -211,7 +211,8 @@ namespace GALVELIA.Serializer
         // A quote preceded by a backslash does not end the string.
         while (TokenOffset < Text.Length && (Text[TokenOffset] != quote || Text[TokenOffset - 1] == '\\'))
           TokenOffset++;
-        TokenOffset++;
+        if (TokenOffset < Text.Length)
+          TokenOffset++;
       }
       else if (ScanNumber(TokenOffset) == TokenClassEnum.NumberToken)
       {
