@@ -509,7 +509,7 @@ namespace GALVELIA.Serializer
         #endregion versioning
 
         #region DeSerialize
-        private const string CSharpDeSimplePrivateLiteral = "\r\n            objectValue.SetPrivateProperty(\"{0}\", {1}Value(element.Element(XName.Get(\"{0}\", Globals.cioNS)), default({1})))";
+        private const string CSharpDeSimplePrivateLiteral = "\r\n            objectValue.SetPrivateProperty(\"{0}\", {1}Value(element.Element(XName.Get(\"{0}\", Globals.cioNS)), default({1})));";
         /// <summary>
         /// The current property value is passed as the default, so a missing element keeps whatever
         /// the constructor set.
@@ -611,7 +611,7 @@ namespace GALVELIA.Serializer
                 xwrtr.WriteAttributeString(""Count"", value.{0}.Count().ToString());
                 int index = 0;
                 foreach ({2} propertyValue in value.{0})
-                    {1}.Serialize(propertyValue, null, xwrtr, StreamSeeds, propertyPath + "".{0}["" + (++index).ToString() + ""]"", serializerWrapper, doVersioning);
+                    {1}.Serialize(propertyValue, null, xwrtr, StreamSeeds, propertyPath + "".{0}["" + (index++).ToString() + ""]"", serializerWrapper, doVersioning);
                 xwrtr.WriteEndElement();{3}
             }}{4}
 ";
@@ -1001,7 +1001,7 @@ namespace GALVELIA.Serializer
                 {
                     if (!this.IncludeThisProperty(p))
                         continue;
-                    BuildExternalIdPaths(p, qualifier + prop.Name + ".", path + string.Format(CSharpGetExternalIDFromXmlPathSegementLiteral, prop.Name) + "." + path + string.Format(CSharpGetExternalIDFromXmlPathSegementLiteral, actualType.TheTypeName) + ".", dataGets, objectGets);
+                    BuildExternalIdPaths(p, qualifier + prop.Name + ".", path + string.Format(CSharpGetExternalIDFromXmlPathSegementLiteral, prop.Name) + "." + string.Format(CSharpGetExternalIDFromXmlPathSegementLiteral, actualType.TheTypeName) + ".", dataGets, objectGets);
                 }
             }
         }
@@ -1583,7 +1583,7 @@ namespace GALVELIA.Serializer
                 ? "null"
                 : string.Format("{0}.SerializeToXElement", actualType.TypeSerializerName);
             return string.Format(@"
-                if (value.Versions != null)
+                else if (value.Versions != null)
                     value.Versions.MakeMvDelta(""{0}"", value.{0}, value.Versions.GetCurrent<{1}>().{0}, {2}, {3});",
                 property.Name,
                 this.TheType.TheTypeFullName,
