@@ -294,7 +294,7 @@ namespace GALVELIA.Serializer
             // it is skipped.
             foreach (var fieldInfo in type.TheType.GetFields())
                 if (fieldInfo.IsLiteral)
-                    enumWriter.WriteLine(_context["XsdEnumValueId"].Replace("<value>", fieldInfo.GetValue(new object()).ToString()).Replace("<id>", ((int)fieldInfo.GetValue(new object())).ToString()).Replace("<documentation>", ""));
+                    enumWriter.WriteLine(_context["XsdEnumValueId"].Replace("<value>", fieldInfo.GetValue(new object()).ToString()).Replace("<id>", fieldInfo.GetRawConstantValue().ToString()).Replace("<documentation>", ""));
 
             return enumWriter.ToString();
         }
