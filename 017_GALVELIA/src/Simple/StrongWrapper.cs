@@ -451,6 +451,8 @@ namespace GALVELIA.Simple
 		/// <param name="localLogger">Delegate to log messages to</param>
 		public void PurgeItems(IEnumerable<ExternalIDType> externalIDs, LoggerDelegate localLogger)
 		{
+			if (externalIDs == null)
+				return;
 			using (new LoggerSwapperType(localLogger, this))
 			{
 				IDataProvider storage = GetProvider(localLogger);
@@ -624,9 +626,17 @@ namespace GALVELIA.Simple
 				Logger = logger
 			};
 			cursor.FailOnLinearSearch = QueryShouldFailOnLinerSearch;
-			foreach (object item in GetProvider(logger).GetItems(GetWrapperCollection(), selectionExpression, cursor))
+			while (true)
 			{
-				yield return item;
+				cursor.RecordCount = 0;
+				foreach (object item in GetProvider(logger).GetItems(GetWrapperCollection(), selectionExpression, cursor))
+				{
+					cursor.RecordCount++;
+					yield return item;
+				}
+				if (cursor.RecordCount < cursor.PageSize)
+					break;
+				cursor.PageNumber = ++cursor.PageNumber;
 			}
 		}
 
