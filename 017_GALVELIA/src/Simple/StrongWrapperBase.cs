@@ -19,6 +19,8 @@ namespace GALVELIA.Simple
         /// </summary>
         public static Dictionary<string, IWeakWrapper> Wrappers = new Dictionary<string, IWeakWrapper>();
 
+        private static readonly object WrappersLock = new object();
+
         internal static string GetWrapperLabel<TSomeType>( CIP4ItemAttribute itemAttribute )
         {
             return string.Format ( "{0}:{1}", itemAttribute.Collection, typeof ( TSomeType ).Name );
@@ -37,15 +39,18 @@ namespace GALVELIA.Simple
         public static StrongWrapper<TSomeType> GetWrapper<TSomeType> ( CIP4ItemAttribute itemAttribute, LoggerDelegate logger )
             where TSomeType : class
         {
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+            lock ( WrappersLock )
             {
-                return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
-            }
-            else
-            {
-                StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( itemAttribute, logger );
-                Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
-                return sw;
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                {
+                    return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
+                }
+                else
+                {
+                    StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( itemAttribute, logger );
+                    Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
+                    return sw;
+                }
             }
         }
 
