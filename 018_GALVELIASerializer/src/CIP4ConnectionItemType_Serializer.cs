@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
@@ -66,7 +67,7 @@ namespace GALVELIA.Serializer
             else contentElement = itemElement;
             List<object> values = new List<object>();
             // A missing String element gives an empty string, which is passed on as the key part.
-            values.Add(StringValue(contentElement.Element(XName.Get("String", Globals.cioNS)), string.Empty));
+            values.Add(StringValue(contentElement.Elements(XName.Get("Name", Globals.cioNS)).Elements(XName.Get("String", Globals.cioNS)).FirstOrDefault(), string.Empty));
 
             ExternalIDType toReturn = ExternalIDType.ExternalIDFromParts(values);
             // Falls back to the stored ExternalID element when no ID can be built from the key
@@ -121,8 +122,8 @@ namespace GALVELIA.Serializer
             // item's ExternalID.
             newValue.Name = StringValue(GetExternalIDFromElements("Name", element, itemElement, GetExternalID), newValue.Name);
 
-            // Throws NullReferenceException when the Connection element is missing, because
-            // Element returns null and FirstElement is then called on it.
+            // A missing Connection element keeps the new instance's Connection: FirstElement and
+            // DeSerialize both pass a null element through.
             newValue.Connection = CIP4ConnectionAttribute_Serializer.DeSerialize(versionTimestamp, element.Element(XName.Get("Connection", Globals.cioNS)).FirstElement(), StreamSeeds, propertyPath + ".Connection", newValue.Connection);
             return newValue;
         }
