@@ -506,7 +506,7 @@ namespace GALVELIA.Serializer
                 BsonArray values = new BsonArray();
                 int index = 0;
                 foreach ({2} propertyValue in value.{0})
-                    values.Add({1}.SerializeValue(propertyValue, StreamSeeds, propertyPath + "".{5}["" + (++index).ToString() + ""]"", serializerWrapper));
+                    values.Add({1}.SerializeValue(propertyValue, StreamSeeds, propertyPath + "".{5}["" + (index++).ToString() + ""]"", serializerWrapper));
                 propDoc.Add(""{5}"", values);{3}
             }}{4}
 ";
