@@ -142,7 +142,7 @@ namespace GALVELIA.RulesEngine
             logMessage(MajorEnum.Error, MinorEnum.Size, "The operands for the {0} operator must all be strings: {1}", ExpressionOperator.ToString(), ToString());
           else
           {
-            foreach (CIValueType o in Operands) o.Check(data);
+            foreach (CIValueType o in Operands) if (!o.Check(data)) result = false;
           }
           break;
 
@@ -155,7 +155,7 @@ namespace GALVELIA.RulesEngine
             logMessage(MajorEnum.Error, MinorEnum.Size, "The first operand for the {0} operator must be a string, the others must be arthmetic expressions or Integers: {1}", ExpressionOperator.ToString(), ToString());
           else
           {
-            foreach (CIValueType o in Operands) o.Check(data);
+            foreach (CIValueType o in Operands) if (!o.Check(data)) result = false;
           }
           break;
 
