@@ -266,9 +266,9 @@ namespace GALVELIA.RulesEngine
             }
             else
             {
-                // The results of the nested checks are not combined into pass; only a missing
-                // condition or the lack of both branches makes this return false.
-                Condition.Check(data);
+                // A failed nested check, a missing condition or the lack of both branches makes
+                // this return false.
+                if (!Condition.Check(data)) pass = false;
             }
 
             if (ThenAction == null && ElseAction == null)
@@ -279,10 +279,10 @@ namespace GALVELIA.RulesEngine
             }
             else
             {
-                if (ThenAction != null)
-                    ThenAction.Check(data); ;
-                if (ElseAction != null)
-                    ElseAction.Check(data);
+                if (ThenAction != null && !ThenAction.Check(data))
+                    pass = false;
+                if (ElseAction != null && !ElseAction.Check(data))
+                    pass = false;
             }
 
             return pass;
