@@ -263,7 +263,7 @@ namespace GALVELIA.RulesEngine
 			// Every parameter is checked even after an earlier failure, so all problems are logged
 			// in one pass.
 			foreach (CIValueType p in Parameters)
-				p.Check(data);
+				if (!p.Check(data)) bRet = false;
 
 			switch (ActionOperator)
 			{
