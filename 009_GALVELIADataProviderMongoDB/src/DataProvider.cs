@@ -1020,8 +1020,8 @@ namespace GALVELIA.DataProvider.MongoDB
             if (selectionExpression.AtomSource == AtomSourceEnum.namedValue) // boolean property has no expression
             {
                 string path = JsonTypedPath(selectionExpression.AtomName, collection);
-                // The boolean property is compared with the string "true", not the BSON boolean.
-                jsonQuery.Add(serializer.GetSerializeAsName(path), "true");
+                // The boolean property is compared with the BSON boolean true.
+                jsonQuery.Add(serializer.GetSerializeAsName(path), BsonBoolean.True);
             }
             else if (selectionExpression.AtomSource == AtomSourceEnum.literal)
             {

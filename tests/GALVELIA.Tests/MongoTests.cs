@@ -18,6 +18,7 @@ namespace GALVELIA.Tests
         [CIP4Property(IsIndexed = true)]
         public string Town { get; set; }
         public int Score { get; set; }
+        public bool Retired { get; set; }
         [CIP4ItemVersion]
         public long Version { get; set; }
         public Stream Photo { get; set; }
@@ -93,7 +94,7 @@ namespace GALVELIA.Tests
         {
             var players = Players();
             players.SaveItems(new[] { ("ann", "Gent", 3), ("bob", "Brugge", 7), ("cas", "Gentbrugge", 5), ("dirk", "Ieper", 9), ("eva", "Gent", 1) }
-                .Select(p => new Player { Name = p.Item1, Town = p.Item2, Score = p.Item3 }));
+                .Select(p => new Player { Name = p.Item1, Town = p.Item2, Score = p.Item3, Retired = p.Item3 > 8 }));
             return players;
         }
 
@@ -110,6 +111,7 @@ namespace GALVELIA.Tests
             Assert.Equal(new[] { "bob", "cas" }, Names(players.GetItems(Test(BooleanOperatorsEnum.CONTAINS, "Town", "rug"))));
             Assert.Equal(new[] { "dirk" }, Names(players.GetItems(Test(BooleanOperatorsEnum.EQL, "Score", 9))));
             Assert.Equal(new[] { "ann", "bob", "cas", "eva" }, Names(players.GetItems(Test(BooleanOperatorsEnum.NEQ, "Score", 9))));
+            Assert.Equal(new[] { "dirk" }, Names(players.GetItems(new BooleanAtomType(AtomSourceEnum.namedValue, "item.Retired"))));
             Assert.Equal(new[] { "ann", "cas" }, Names(players.GetItems(Logical(LogicalOperatorsEnum.AND,
                 Logical(LogicalOperatorsEnum.AND, Test(BooleanOperatorsEnum.GEQ, "Score", 3), Test(BooleanOperatorsEnum.LSS, "Score", 9)),
                 Logical(LogicalOperatorsEnum.AND, Test(BooleanOperatorsEnum.GTR, "Town", "C"), Test(BooleanOperatorsEnum.LEQ, "Town", "H"))))));
