@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using GALVELIA.Common;
 using GALVELIA.RulesEngine;
@@ -151,6 +152,33 @@ namespace GALVELIA.Tests
             Assert.False(new ActionType { ActionOperator = ActionOperatorEnum.ASSIGN }.Check(Packet()));
             Assert.False(Test(BooleanOperatorsEnum.VALIDURI, new StringAtomType("a"), new StringAtomType("b")).Check(Packet()));
             Assert.False(Test(BooleanOperatorsEnum.SOME, new SetAtomType(new List<object>()), new StringAtomType("b")).Check(Packet()));
+
+            // A nested operand that fails its own check fails the whole tree.
+            var halfSum = new ArithmeticExpressionType(ArithmeticOperatorsEnum.PLUS, new List<CIValueType> { new IntegerAtomType(1L) });
+            Assert.False(new ArithmeticExpressionType(ArithmeticOperatorsEnum.TIMES, new List<CIValueType> { halfSum, new IntegerAtomType(2L) }).Check(Packet()));
+            var halfReplace = new StringExpressionType(StringOperatorsEnum.REPLACE, new List<CIValueType> { new StringAtomType("abc"), new StringAtomType("b") });
+            Assert.False(new StringExpressionType(StringOperatorsEnum.CONCAT, new List<CIValueType> { halfReplace, new StringAtomType("c") }).Check(Packet()));
+            Assert.False(new ConditionalActionType(Test(BooleanOperatorsEnum.EQL, halfSum, new IntegerAtomType(1L)), new ActionType(Text("Seen"), ActionOperatorEnum.ASSIGN, new StringAtomType("y"))).Check(Packet()));
+            Assert.False(new ActionType(ActionOperatorEnum.ASSIGN, new CIValueType[] { Param("Total"), halfSum }).Check(Packet()));
+        }
+
+        [Fact]
+        public void RuleNumbersAreWrittenAndReadAlikeUnderEveryCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            string[] written = { new FloatAtomType(1.5).XmlFor(), new DecimalAtomType(2.25m).XmlFor() };
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(written, new[] { new FloatAtomType(1.5).XmlFor(), new DecimalAtomType(2.25m).XmlFor() });
+                Assert.Equal(1.5, ((FloatAtomType)CIValueType.Initialize(XElement.Parse(written[0]))).AtomValue);
+                Assert.Equal(2.25m, ((DecimalAtomType)CIValueType.Initialize(XElement.Parse(written[1]))).AtomValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
