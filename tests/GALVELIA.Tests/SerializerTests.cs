@@ -49,6 +49,25 @@ namespace GALVELIA.Tests
         public CIP4ItemVersionsType Versions { get; set; }
     }
 
+    [CIP4Item(Collection = "Tickets")]
+    public class Ticket
+    {
+        [CIP4ExternalID]
+        public string Code { get; set; }
+        public string Row { get; private set; }
+        public int Seat { get; private set; }
+        public void Place(string row, int seat) { Row = row; Seat = seat; }
+    }
+
+    [CIP4Item(Collection = "Shelves")]
+    public class Shelf
+    {
+        [CIP4ExternalID]
+        public string Name { get; set; }
+        public Dictionary<string, int> Counts { get; set; }
+        public CIP4ItemVersionsType Versions { get; set; }
+    }
+
     public class SerializerTests
     {
         private static readonly string Location = Path.GetDirectoryName(typeof(Order).Assembly.Location);
@@ -143,6 +162,29 @@ namespace GALVELIA.Tests
                 Assert.Equal("o_1", previous.Name);
                 Assert.Null(previous.Notes);
             }
+        }
+
+        [Fact]
+        public void PropertiesWithPrivateSettersAreReadBack()
+        {
+            var ticket = new Ticket { Code = "t1" };
+            ticket.Place("B", 7);
+            ISerializerType xml = new WrapperSerializerType(SerializerKindEnum.Xml, typeof(Ticket), Location, CIP4ItemAttribute.GetAttribute(typeof(Ticket)), null);
+            Ticket back = (Ticket)xml.GetObjectForData(xml.GetDataForObject(ticket));
+            Assert.Equal(("B", 7), (back.Row, back.Seat));
+        }
+
+        [Fact]
+        public void AChangedDictionaryValueIsKeptInThePreviousVersion()
+        {
+            ISerializerType json = new WrapperSerializerType(SerializerKindEnum.JSon, typeof(Shelf), Location, CIP4ItemAttribute.GetAttribute(typeof(Shelf)), null);
+            Shelf loaded = (Shelf)json.GetObjectForData(json.GetDataForObject(new Shelf { Name = "s1", Counts = new Dictionary<string, int> { { "pen", 2 }, { "ink", 5 } } }));
+            loaded.Counts["pen"] = 3;
+
+            Shelf reloaded = (Shelf)json.GetObjectForData(json.GetDataForObject(loaded));
+            KeyValuePair<long, CIP4ItemVersionType> version = reloaded.Versions.Versions.Single();
+            Shelf previous = (Shelf)json.GetItemVersion(version.Key, reloaded, version.Value.Values);
+            Assert.Equal(new Dictionary<string, int> { { "pen", 2 }, { "ink", 5 } }, previous.Counts);
         }
 
         [Fact]
