@@ -44,6 +44,8 @@ namespace GALVELIA.Tests
         {
             var tokens = new GoogleTokenizerType("\"red car\" -c# c++ 10%").TokenStrings.Where(t => t != null).ToList();
             Assert.Equal(new[] { "\"red car\"", "-", "c#", "c++", "10%" }, tokens);
+            // A closing quote after a backslash does not close the phrase, which then runs to the end.
+            Assert.Equal(new[] { "\"C:\\dir\\\"" }, new GoogleTokenizerType("\"C:\\dir\\\"").TokenStrings.Where(t => t != null));
         }
 
         [Fact]
