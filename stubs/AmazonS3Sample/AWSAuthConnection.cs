@@ -1,5 +1,5 @@
 // Stand-in for the S3 service and the connection class of the old Amazon S3 sample client
-// library (com.amazon.s3.AWSAuthConnection), written from its callers in 012 (S3BucketType).
+// library (com.amazon.s3.AWSAuthConnection), written from its callers in GALVELIA.DataProvider.S3 (S3BucketType).
 // Buckets are folders under Root (environment variable GALVELIA_S3_ROOT, else "GALVELIA.S3" in
 // the temp folder); an object is a file in its bucket's folder named by the escaped key. Any
 // credentials are accepted; headers and metadata are not kept.

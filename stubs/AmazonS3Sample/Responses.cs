@@ -1,5 +1,5 @@
 // Stand-in for the response and entry types of the old Amazon S3 sample client library
-// (com.amazon.s3), written from their callers in 012 (S3BucketType): only the members it uses.
+// (com.amazon.s3), written from their callers in GALVELIA.DataProvider.S3 (S3BucketType): only the members it uses.
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;

@@ -1,5 +1,5 @@
 // Stand-in for the Utils helpers of the old Amazon S3 sample client library (com.amazon.s3),
-// written from their callers in 012 (Bucket.cs).
+// written from their callers in GALVELIA.DataProvider.S3 (com/amazon/s3/Bucket.cs).
 using System;
 using System.Globalization;
 using System.Xml;

@@ -1,4 +1,4 @@
-// Stand-in for the MassTransit service bus of the old static API that 007 calls
+// Stand-in for the MassTransit service bus of the old static API that GALVELIA.DataProvider.MassTransit calls
 // (CurrentMessage.Respond); no served MassTransit has it. An in-process bus per bus id: a
 // published message is queued and handed, on the bus's own thread, to every subscriber of its
 // type; a subscriber answers the message it is handling with CurrentMessage.Respond, which hands

@@ -1,5 +1,5 @@
 // Stand-in for the Plossum.CommandLine library (not served on NuGet), written from the callers in
-// 014_GALVELIAInstaller: options are the fields, properties and one-argument methods of an options
+// GALVELIA.Installer: options are the fields, properties and one-argument methods of an options
 // object marked [CommandLineOption]; the program's arguments are parsed into them.
 using System;
 using System.Collections.Generic;

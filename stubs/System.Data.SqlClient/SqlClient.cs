@@ -1,5 +1,5 @@
 // Stand-in for System.Data.SqlClient talking to a SQL Server (none can run here; no served package
-// runs T-SQL), written from the callers in 014_GALVELIAInstaller. It runs the statements the
+// runs T-SQL), written from the callers in GALVELIA.Installer. It runs the statements the
 // installer's scripts hold - CREATE DATABASE, USE and CREATE TABLE - keeping each database as a
 // folder, and each table as a file of its definition, under the folder named by the setting
 // GALVELIA_SQLSERVER_DATA (else "GALVELIA.SqlServer" in the temp folder). Like SQL Server it

@@ -41,7 +41,7 @@ namespace GALVELIA.Tests
             Assert.StartsWith("Session1: saved 10, read back 10: Session1-1000 EUAddress B-1000, Session1-1001 Address London, Session1-1002 USAddress 11002,", lines[1]);
             Assert.Equal(40, Directory.GetFiles(Path.Combine(_folder, "People"), "*.xml").Length);
 
-            // The generated serializers derive from MiniSessionDemo_SerializerBaseType; 021's directly from SerializerBaseType.
+            // The generated serializers derive from MiniSessionDemo_SerializerBaseType; MiniSessionDemo.Person.XmlSerializer's directly from SerializerBaseType.
             var wrapper = new StrongWrapper<MiniSessionDemo.Person>(new CIP4FileConnectionAttribute { BaseDirectoryPath = _folder }, (status, minor, message, paras) => LoggerResponseEnum.keepGoing);
             Assert.Equal(typeof(SerializerBaseType), wrapper.GetSerializer(SerializerKindEnum.Xml).SerializerType.BaseType);
         }

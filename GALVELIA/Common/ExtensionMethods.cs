@@ -1,0 +1,5 @@
+// Named by a using in Serializer/XmlSerializerBuilderType.cs; the extension methods themselves are
+// JalrarioExtensionMethods in GALVELIA.Common.
+namespace GALVELIA.Common.ExtensionMethods
+{
+}
