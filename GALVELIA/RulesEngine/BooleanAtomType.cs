@@ -15,12 +15,12 @@ namespace GALVELIA.RulesEngine
 	public class BooleanAtomType 
         : AtomType, IBooleanValue
 	{
-        private bool? bb;
+        private bool? atomValue;
         public override object AtomObjectValue => AtomValue;
 
         public override CIP4PrimitiveType UnderlyingType => CIP4PrimitiveType.boolean;
 
-        public bool? AtomValue { get => bb; set => bb = value; }
+        public bool? AtomValue { get => atomValue; set => atomValue = value; }
 
 
 

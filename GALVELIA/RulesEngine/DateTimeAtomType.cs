@@ -11,12 +11,12 @@ namespace GALVELIA.RulesEngine
     /// </summary>
     public class DateTimeAtomType : AtomType
 	{
-        private DateTime? bf;
+        private DateTime? atomValue;
         public override object AtomObjectValue => AtomValue;
 
         public override CIP4PrimitiveType UnderlyingType => CIP4PrimitiveType.dateTime;
 
-        public DateTime? AtomValue { get => bf; set => bf = value; }
+        public DateTime? AtomValue { get => atomValue; set => atomValue = value; }
 
 		#region Constructors
 

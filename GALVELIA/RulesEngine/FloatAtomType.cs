@@ -13,10 +13,10 @@ namespace GALVELIA.RulesEngine
 	public class FloatAtomType
         : ArithmeticAtomType
         {
-        private double? bg;
+        private double? atomValue;
         public override object AtomObjectValue => AtomValue;
 
-        public double? AtomValue { get => bg; set => bg = value; }
+        public double? AtomValue { get => atomValue; set => atomValue = value; }
 
         public override CIP4PrimitiveType UnderlyingType => CIP4PrimitiveType.@float;
 

@@ -9,7 +9,7 @@ namespace GALVELIA.RulesEngine
 {
     public class IntegerAtomType : ArithmeticAtomType
     {
-        private long? al=null;
+        private long? atomValue=null;
         #region Constructors
         public IntegerAtomType() : base() { }
         public IntegerAtomType(XElement element) : base(element)
@@ -37,7 +37,7 @@ namespace GALVELIA.RulesEngine
         { }
         #endregion
         #region Properties
-        public long? AtomValue { get { return al; } set { al=value; } }
+        public long? AtomValue { get { return atomValue; } set { atomValue=value; } }
         public override object AtomObjectValue { get { return AtomValue; } }
         public override CIP4PrimitiveType UnderlyingType { get { return CIP4PrimitiveType.cip4Integer; } }      
         #endregion
