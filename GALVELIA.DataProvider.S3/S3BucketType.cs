@@ -190,8 +190,6 @@ namespace GALVELIA.DataProvider.S3
                     var marker = string.Empty;
                     while (!finished)
                     {
-
-
                         using (var listResponse = _connection.listBucket(BucketCollection.ExternalIDGuid().ToString(), null, marker, BUCKETPAGESIZE, null))
                         {
                             finished = listResponse.Entries.Count == 0;

@@ -148,8 +148,8 @@ public static GALVELIA.Common.ExternalIDType GetExternalID(System.Xml.Linq.XElem
 
 		
 		ret.name = StringValue(GetExternalIDFromElements("name", containerElement, itemElement, GetExternalID), ret.name);
-		// This requires an Address element to be present, because FirstElement is called on its
-		// result. Its first child picks the address kind.
+		// Without an Address element the address keeps its value: FirstElement and DeSerialize pass
+		// null through. Otherwise its first child picks the address kind.
 		ret.Address = Address_Serializer.DeSerialize(containerElement.Element(System.Xml.Linq.XName.Get("Address", Globals.cioNS)).FirstElement(), StreamSeeds, propertyPath + ".Address", ret.Address);
 
 		ret.BirthDate = DateTimeValue(containerElement.Element(System.Xml.Linq.XName.Get("BirthDate", Globals.cioNS)), ret.BirthDate);
