@@ -258,7 +258,7 @@ namespace GALVELIA.RulesEngine
 			// found when Check recurses into them.
 			if (Operands.OfType<SetAtomType>().Any())
 			{
-				data.Logger(MajorEnum.Error, (MinorEnum)49, "A boolean expression using the {0} operator cannot have a SetAtomType as a parameter", this.ExpressionOperator.ToString(), this.ToString());
+				data.Logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "A boolean expression using the {0} operator cannot have a SetAtomType as a parameter", this.ExpressionOperator.ToString(), this.ToString());
 				return false;
 			}
 			return true;
@@ -290,12 +290,12 @@ namespace GALVELIA.RulesEngine
 				case ArithmeticOperatorsEnum.DIVIDE:
 				case ArithmeticOperatorsEnum.EXPON:
 					if (Operands.Count > 2)
-						logger(MajorEnum.Error, (MinorEnum)49, "A logical expression using the {0} operator cannot have more than two operands: {1}", this.ExpressionOperator.ToString(), this.ToString());
+						logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "A logical expression using the {0} operator cannot have more than two operands: {1}", this.ExpressionOperator.ToString(), this.ToString());
 					else if (Operands.Count < 2)
-						logger(MajorEnum.Error, (MinorEnum)49, "A logical expression using the {0} operator must have exactly two operands: {1}", this.ExpressionOperator.ToString(), this.ToString());
+						logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "A logical expression using the {0} operator must have exactly two operands: {1}", this.ExpressionOperator.ToString(), this.ToString());
 					else if (!(Operands[0] is ArithmeticAtomType || Operands[0] is ArithmeticExpressionType)
 						|| !(Operands[1] is ArithmeticAtomType || Operands[1] is ArithmeticExpressionType))
-						logger(MajorEnum.Error, (MinorEnum)49, "The operands for the {0} operator must both be arithmetic: {1}", this.ExpressionOperator.ToString(), this.ToString());
+						logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "The operands for the {0} operator must both be arithmetic: {1}", this.ExpressionOperator.ToString(), this.ToString());
 					else
 					{
 						// The results of the operand checks are combined with result. A failed
@@ -309,7 +309,7 @@ namespace GALVELIA.RulesEngine
                     break;
 
                 default:
-					logger(MajorEnum.Error, (MinorEnum)49, "{0} is not a recognized arithmetic operator in {1}", this.ExpressionOperator.ToString(), this.ToString());
+					logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "{0} is not a recognized arithmetic operator in {1}", this.ExpressionOperator.ToString(), this.ToString());
 					break;
 			}
 			return result;

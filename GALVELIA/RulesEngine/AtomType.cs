@@ -61,7 +61,7 @@ namespace GALVELIA.RulesEngine
 				case BooleanOperatorsEnum.LEQ:
 					if (this is BooleanAtomType)
 					{
-						logger(MajorEnum.Error, (MinorEnum)54, "You cannot use operator {0} with value {1}",
+						logger(MajorEnum.Error, MinorEnum.UnsupportedXpathExpression, "You cannot use operator {0} with value {1}",
 							op, ToString());
 					}
 					else if (this is DateTimeAtomType || this is StringAtomType)
@@ -72,7 +72,7 @@ namespace GALVELIA.RulesEngine
 				case BooleanOperatorsEnum.STARTSWITH:
 					if (!(this is StringAtomType || this is DateTimeAtomType))
 					{
-						logger(MajorEnum.Error, (MinorEnum)54, "You cannot use operator {0} with value {1}",
+						logger(MajorEnum.Error, MinorEnum.UnsupportedXpathExpression, "You cannot use operator {0} with value {1}",
 							op, ToString());
 					}
 					else
@@ -81,14 +81,14 @@ namespace GALVELIA.RulesEngine
 				case BooleanOperatorsEnum.CONTAINS:
 					if (!(this is StringAtomType || this is DateTimeAtomType))
 					{
-						logger(MajorEnum.Error, (MinorEnum)54, "You cannot use operator {0} with value {1}",
+						logger(MajorEnum.Error, MinorEnum.UnsupportedXpathExpression, "You cannot use operator {0} with value {1}",
 							op, ToString());
 					}
 					else
 						result = "'%" + EscapeSqlLikeLiteral(ToString().Trim('"')) + "%' ESCAPE '!' ";
 					break;
 				default:
-					logger(MajorEnum.Error, (MinorEnum)54, "Unsupported operator: {0}",
+					logger(MajorEnum.Error, MinorEnum.UnsupportedXpathExpression, "Unsupported operator: {0}",
 						op.ToString());
 					break;
 			}
@@ -371,13 +371,13 @@ namespace GALVELIA.RulesEngine
 			if ((AtomSource == AtomSourceEnum.function || AtomSource == AtomSourceEnum.namedValue ||
 				AtomSource == AtomSourceEnum.parameter) && String.IsNullOrEmpty(AtomName))
 			{
-				logger(MajorEnum.Error, (MinorEnum)49, "Atoms of type {0} must have a name: {1}", AtomSource.ToString(), this.ToString());
+				logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "Atoms of type {0} must have a name: {1}", AtomSource.ToString(), this.ToString());
 			}
 			else if (AtomSource == AtomSourceEnum.variable)
 			{
 				// Only a null name fails here; an empty name goes on to the XPath test.
 				if (AtomName == null)
-					logger(MajorEnum.Error, (MinorEnum)49, "Literal must have a name", this.ToString());
+					logger(MajorEnum.Error, MinorEnum.ExpressionStructure, "Literal must have a name", this.ToString());
 				else
 				{
 					//Test xpath
@@ -391,7 +391,7 @@ namespace GALVELIA.RulesEngine
 					}
 					catch (System.Xml.XPath.XPathException ex)
 					{
-						logger(MajorEnum.Error, (MinorEnum)49,
+						logger(MajorEnum.Error, MinorEnum.ExpressionStructure,
 							"AtomName for a variable name must be a valid XPath expression in {1}: {0} ",
 							ex.Message, this.ToString());
 					}

@@ -418,7 +418,7 @@ namespace GALVELIA.RulesEngine
         public void ADDMESSAGE(object messageNumber, object organizationDomain, object severity, object message, object parameter1, object parameter2, object parameter3)
         {
             // A null message throws.
-            m_Owner.Logger(Severity(severity), (MinorEnum)0, 
+            m_Owner.Logger(Severity(severity), MinorEnum.Generic, 
                             message.ToString(),
                             new[] { organizationDomain, parameter1, parameter2, parameter3 });
 
@@ -426,14 +426,14 @@ namespace GALVELIA.RulesEngine
 
         public void ADDITEMMESSAGE(object severity, object message)
         {
-            m_Owner.Logger(Severity(severity), (MinorEnum)0, 
+            m_Owner.Logger(Severity(severity), MinorEnum.Generic, 
                             message.ToString(),
                             new object[] { });
         }
 
         public void ADDPROPERTYMESSAGE(object severity, object message, object propertyName)
         {
-            m_Owner.Logger(Severity(severity), (MinorEnum)0,
+            m_Owner.Logger(Severity(severity), MinorEnum.Generic,
                             message.ToString(),
                             new[] { propertyName });
         }
