@@ -412,7 +412,7 @@ namespace GALVELIA.Simple
 					if (subSet.RecordCount < subSet.PageSize)
 						break;
 					// Page numbers start at 1 and rise by one per full page.
-					subSet.PageNumber = ++subSet.PageNumber;
+					subSet.PageNumber++;
 				}
 			}
 		}
@@ -636,7 +636,7 @@ namespace GALVELIA.Simple
 				}
 				if (cursor.RecordCount < cursor.PageSize)
 					break;
-				cursor.PageNumber = ++cursor.PageNumber;
+				cursor.PageNumber++;
 			}
 		}
 
