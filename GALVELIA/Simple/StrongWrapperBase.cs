@@ -57,50 +57,59 @@ namespace GALVELIA.Simple
         public static StrongWrapper<TSomeType> GetWrapper<TSomeType> ( GetConnectionValuesDelegate getValues, LoggerDelegate logger )
             where TSomeType : class
         {
-            // The key comes from the type's own CIP4Item attribute. getValues is used only when no
-            // wrapper is cached for that key yet.
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+            lock ( WrappersLock )
             {
-                return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
-            }
-            else
-            {
-                StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( getValues, logger );
-                Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
-                return sw;
+                // The key comes from the type's own CIP4Item attribute. getValues is used only when no
+                // wrapper is cached for that key yet.
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                {
+                    return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
+                }
+                else
+                {
+                    StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( getValues, logger );
+                    Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
+                    return sw;
+                }
             }
         }
 
         public static StrongWrapper<TSomeType> GetWrapper<TSomeType> ( CIP4ConnectionAttribute connection, LoggerDelegate logger )
             where TSomeType : class
         {
-            // connection is applied only when no wrapper is cached yet for the type's collection.
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute(typeof(TSomeType));
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType> ( itemAttribute ) ) )
+            lock ( WrappersLock )
             {
-                return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
-            }
-            else
-            {
-                StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( connection, logger );
-                Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
-                return sw;
+                // connection is applied only when no wrapper is cached yet for the type's collection.
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute(typeof(TSomeType));
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType> ( itemAttribute ) ) )
+                {
+                    return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
+                }
+                else
+                {
+                    StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( connection, logger );
+                    Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
+                    return sw;
+                }
             }
         }
 
         public static StrongWrapper<TSomeType> GetWrapper<TSomeType> ( LoggerDelegate logger ) where TSomeType : class
         {
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+            lock ( WrappersLock )
             {
-                return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
-            }
-            else
-            {
-                StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( logger );
-                Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
-                return sw;
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                {
+                    return ( StrongWrapper<TSomeType> ) Wrappers[GetWrapperLabel<TSomeType>( itemAttribute )];
+                }
+                else
+                {
+                    StrongWrapper<TSomeType> sw = new StrongWrapper<TSomeType> ( logger );
+                    Wrappers.Add ( GetWrapperLabel<TSomeType>( itemAttribute ), sw );
+                    return sw;
+                }
             }
         }
 
@@ -112,40 +121,52 @@ namespace GALVELIA.Simple
         public static StrongWrapper<TSomeType> ReplaceWrapper<TSomeType>( CIP4ItemAttribute itemAttribute, LoggerDelegate logger )
             where TSomeType : class
         {
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
-                Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
+            lock ( WrappersLock )
+            {
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                    Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
 
-            return GetWrapper<TSomeType> ( itemAttribute, logger );
+                return GetWrapper<TSomeType> ( itemAttribute, logger );
+            }
         }
 
         public static StrongWrapper<TSomeType> ReplaceWrapper<TSomeType>( GetConnectionValuesDelegate getValues, LoggerDelegate logger )
             where TSomeType : class
         {
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
-                Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
+            lock ( WrappersLock )
+            {
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                    Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
 
-            return GetWrapper<TSomeType> ( getValues, logger );
+                return GetWrapper<TSomeType> ( getValues, logger );
+            }
         }
         
         public static StrongWrapper<TSomeType> ReplaceWrapper<TSomeType> ( CIP4ConnectionAttribute connection, LoggerDelegate logger ) 
             where TSomeType : class
         {
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
-                Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
+            lock ( WrappersLock )
+            {
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                    Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
 
-            return GetWrapper<TSomeType> ( connection, logger );
+                return GetWrapper<TSomeType> ( connection, logger );
+            }
         }
 
         public static StrongWrapper<TSomeType> ReplaceWrapper<TSomeType>( LoggerDelegate logger )
             where TSomeType : class
         {
-            CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
-            if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
-                Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
+            lock ( WrappersLock )
+            {
+                CIP4ItemAttribute itemAttribute = CIP4ItemAttribute.GetAttribute ( typeof ( TSomeType ) );
+                if ( Wrappers.ContainsKey ( GetWrapperLabel<TSomeType>( itemAttribute ) ) )
+                    Wrappers.Remove ( GetWrapperLabel<TSomeType>( itemAttribute ) );
 
-            return GetWrapper<TSomeType> ( logger );
+                return GetWrapper<TSomeType> ( logger );
+            }
         }
 
         public int PageSize { get; set; }
