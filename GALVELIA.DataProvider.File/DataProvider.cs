@@ -383,14 +383,14 @@ namespace GALVELIA.DataProvider.File
 
             // Escaping unescapes first, so an ID that already holds "%xx" sequences is not
             // double-escaped and repeated calls give the same name. Each invalid file name char
-            // becomes "%" plus its lowercase hex code, so '/' (0x2f) becomes "%2f" and "a/b" is
-            // stored as "a%2fb".
-            return Path.GetInvalidFileNameChars().Aggregate(raw2, (current, c) => current.Replace(c.ToString(), "%" + ((int)c).ToString("x")));
+            // becomes "%" plus its two-digit lowercase hex code, so '/' (0x2f) becomes "%2f" and
+            // "a/b" is stored as "a%2fb"; the fixed width keeps "%02" apart from "%2f".
+            return Path.GetInvalidFileNameChars().Aggregate(raw2, (current, c) => current.Replace(c.ToString(), "%" + ((int)c).ToString("x2")));
         }
 
         private static string UnEscapeExternalId(string raw)
         {
-            return Path.GetInvalidFileNameChars().Aggregate(raw, (current, c) => current.Replace("%" + ((int)c).ToString("x"), c.ToString()));
+            return Path.GetInvalidFileNameChars().Aggregate(raw, (current, c) => current.Replace("%" + ((int)c).ToString("x2"), c.ToString()));
         }
 
         private string GetFileExtension()

@@ -148,6 +148,10 @@ namespace GALVELIA.DataProvider.Migrator
             if (serializer == null)
                 throw new ArgumentException("There is no serializer for the source collection");
 
+            // The target save comes first: an exception from it skips the purge, so the items
+            // stay in the source rather than being lost from both stores.
+            Target.SaveItems(items, collection, getSerializer);
+
             try
             {
                 // The current logger is captured before the push, so the wrapper forwards to it
@@ -164,21 +168,17 @@ namespace GALVELIA.DataProvider.Migrator
                                             };
 
                 serializer.PushLogger(sourceLogger);
-                // Records are removed from the source before the target save, so after a
-                // successful save each record lives only in the target and reads that merge both
-                // stores do not return it twice.
+                // Records are removed from the source after the target save, so each record
+                // lives only in the target and reads that merge both stores do not return it
+                // twice.
                 Source.PurgeItems(_warpperBase.ExternalIdsForItems(items), collection, getSerializer);
             }
             finally
             {
                 // Popping in finally restores the serializer's previous logger even when the purge
-                // throws; the target save then runs with that logger.
+                // throws.
                 serializer.PopLogger();
             }
-
-            // This runs only if the purge returned normally; an exception from the purge skips the
-            // save.
-            Target.SaveItems(items, collection, getSerializer);
         }
 
         /// <summary>

@@ -443,9 +443,10 @@ namespace GALVELIA.DataProvider.MongoDB
             {
                 var versionNumber = serializer.GetVersionNumber(itemObject);
 
-                // streams cannot be batched - save directly
+                // streams cannot be batched - save directly; a versioned item with streams is
+                // saved below, with its version checked
 
-                if (serializer.StreamSeeds.Count > 0 || versionNumber == -1)
+                if ((serializer.StreamSeeds.Count > 0 && versionNumber <= 0) || versionNumber == -1)
                 {
                     recordsAffected += SaveNewNoVersion(serializer, collection, itemObject, mCollection);
                     continue;

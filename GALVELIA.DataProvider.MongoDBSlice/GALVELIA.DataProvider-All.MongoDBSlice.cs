@@ -607,8 +607,11 @@ namespace GALVELIA.DataProvider.MongoDBSlice
                 if (rExpression == null)
                     return lExpression;
                 // When neither side held an external id test the original expression is kept
-                // whole; when one side did, only the other side survives.
-                return selectionExpression;
+                // whole; when one side did, only the other side survives; when a nested side lost
+                // one, the reduced sides are joined again.
+                if (lExpression == ((LogicalExpressionType)selectionExpression).Operands[0] && rExpression == ((LogicalExpressionType)selectionExpression).Operands[1])
+                    return selectionExpression;
+                return new LogicalExpressionType(((LogicalExpressionType)selectionExpression).ExpressionOperator, new List<IBooleanValue> { lExpression, rExpression });
             }
             
             foreach (var operand in ((BooleanExpressionType) selectionExpression).Operands) 

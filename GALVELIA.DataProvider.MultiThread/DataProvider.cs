@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using GALVELIA.Common;
 using GALVELIA.Simple;
@@ -86,6 +87,7 @@ namespace GALVELIA.DataProvider.MultiThread
             int deletedCount = 0;
             List<List<ExternalIDType>> threadIds = new List<List<ExternalIDType>>();
             List<Thread> threads = new List<Thread>();
+            List<Exception> errors = new List<Exception>();
             int i = 0;
             // parse through the ids and group them into threadIds
             try
@@ -145,7 +147,7 @@ namespace GALVELIA.DataProvider.MultiThread
                     // started.
                     ParameterizedThreadStart updateDelegate = ItemPurger;
                     Thread oThread = new Thread(updateDelegate);
-                    oThread.Start(new ItemPurgerParametersType { Ids = ids, Collection = collection, GetSerializer = newGetSerializer });
+                    oThread.Start(new ItemPurgerParametersType { Ids = ids, Collection = collection, GetSerializer = newGetSerializer, Errors = errors });
                     threads.Add(oThread);
                 }
                 // now wait for all the threads to finish
@@ -156,6 +158,9 @@ namespace GALVELIA.DataProvider.MultiThread
                     if (threads[j].IsAlive)
                         threads[j].Join();
                 }
+                // A worker's exception is thrown again here, on the caller's thread.
+                if (errors.Count > 0)
+                    ExceptionDispatchInfo.Capture(errors[0]).Throw();
                 // The cache is only updated after every worker has joined. If an exception is
                 // thrown before this point, the cache is skipped.
                 if( Cache != null )
@@ -182,6 +187,7 @@ namespace GALVELIA.DataProvider.MultiThread
             int savedCount = 0;
             List<List<object>> threadItems = new List<List<object>>();
             List<Thread> threads = new List<Thread>();
+            List<Exception> errors = new List<Exception>();
             int i = 0;
             // parse through the items and group them into threadItems
             try
@@ -232,7 +238,7 @@ namespace GALVELIA.DataProvider.MultiThread
                 {
                     ParameterizedThreadStart updateDelegate = ItemSaver;
                     Thread oThread = new Thread(updateDelegate);
-                    oThread.Start(new ItemSaverParametersType { Items = ids, Collection = collection, GetSerializer = newGetSerializer });
+                    oThread.Start(new ItemSaverParametersType { Items = ids, Collection = collection, GetSerializer = newGetSerializer, Errors = errors });
                     threads.Add(oThread);
                 }
                 // now wait for all the threads to finish
@@ -241,6 +247,8 @@ namespace GALVELIA.DataProvider.MultiThread
                     if (threads[j].IsAlive)
                         threads[j].Join();
                 }
+                if (errors.Count > 0)
+                    ExceptionDispatchInfo.Capture(errors[0]).Throw();
                 // externalIDs and items are enumerated a second time here, for the cache.
                 if( Cache != null )
                     Cache.SaveItems( items, collection, getSerializer );
@@ -261,18 +269,32 @@ namespace GALVELIA.DataProvider.MultiThread
         }
 
         /// <summary>
-        /// Runs on a worker thread. An exception thrown here is not caught in this method.
+        /// Runs on a worker thread. An exception thrown here is kept in Errors for the caller.
         /// </summary>
         private void ItemSaver(Object paramtersObject)
         {
             ItemSaverParametersType parameters = (ItemSaverParametersType)paramtersObject;
-            Target.SaveItems(parameters.Items, parameters.Collection, parameters.GetSerializer);
+            try
+            {
+                Target.SaveItems(parameters.Items, parameters.Collection, parameters.GetSerializer);
+            }
+            catch (Exception ex)
+            {
+                lock (parameters.Errors) parameters.Errors.Add(ex);
+            }
         }
         
         private void ItemPurger(Object paramtersObject)
         {
             ItemPurgerParametersType parameters = (ItemPurgerParametersType)paramtersObject;
-            Target.PurgeItems(parameters.Ids, parameters.Collection, parameters.GetSerializer);
+            try
+            {
+                Target.PurgeItems(parameters.Ids, parameters.Collection, parameters.GetSerializer);
+            }
+            catch (Exception ex)
+            {
+                lock (parameters.Errors) parameters.Errors.Add(ex);
+            }
         }
 
         #region IDataProvider Members
@@ -292,6 +314,7 @@ namespace GALVELIA.DataProvider.MultiThread
             public IEnumerable<object> Items;
             public CollectionType Collection;
             public GetSerializerDelegate GetSerializer;
+            public List<Exception> Errors;
         }
 
         private class ItemPurgerParametersType
@@ -299,6 +322,7 @@ namespace GALVELIA.DataProvider.MultiThread
             public IEnumerable<ExternalIDType> Ids;
             public CollectionType Collection;
             public GetSerializerDelegate GetSerializer;
+            public List<Exception> Errors;
         }
 
     }

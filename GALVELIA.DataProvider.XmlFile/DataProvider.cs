@@ -121,8 +121,9 @@ namespace GALVELIA.DataProvider.XmlFile
             using (CollectionLockType lockMe = new CollectionLockType(collection.Name))
             {
                 if (LoggerWrapper(MajorEnum.Trace, MinorEnum.Started, "Started {0}", new object[] { MinorEnum.DeleteCollection }, logger) == false) return;
-                lock (LoadFile())
+                lock (XmlDocuments)
                 {
+                    LoadFile();
                     // GetCollectionElement creates the publish element if it is absent, so
                     // deleting a collection that does not exist adds an element and then removes
                     // it again.
@@ -157,12 +158,12 @@ namespace GALVELIA.DataProvider.XmlFile
                 try
                 {
 #pragma warning disable 168
-                    // The document returned by LoadFile is the lock object, so threads share a
-                    // lock only while they see the same cached XDocument; a reload replaces it
-                    // with a new instance.
-                    lock (LoadFile())
+                    // Every provider instance takes the one static lock, so no thread reloads,
+                    // changes or saves a shared document while another works on it.
+                    lock (XmlDocuments)
 #pragma warning restore 168
                     {
+                        LoadFile();
                         ISerializerType ser = cursor.GetSerializer(SerializerKindEnum.CIP4Xml);
                         string marker = GetExternalIdValueFromSelectionExpression(selectionExpression, ser);
 
@@ -248,8 +249,9 @@ namespace GALVELIA.DataProvider.XmlFile
             {
                 ISerializerType ser = getSerializer(SerializerKindEnum.CIP4Xml);
                 if (LoggerWrapper(MajorEnum.Trace, MinorEnum.Started, "Started {0}", new object[] { MinorEnum.PurgeItems }, ser.Logger) == false) return;
-                lock (LoadFile())
+                lock (XmlDocuments)
                 {
+                    LoadFile();
                     XElement collectionElement = GetCollectionElement(collection);
                     HashSet<string> dictionary = GetHashSet(externalIDs);
 
@@ -283,18 +285,18 @@ namespace GALVELIA.DataProvider.XmlFile
                     // This reports how many distinct IDs were requested, not how many were
                     // removed; the preceding line logs the actual count.
                     LoggerWrapper(MajorEnum.Information, MinorEnum.PurgeItems, "{0} items deleted from {1}", new object[] { dictionary.Count, collection.Name }, ser.Logger);
+
+                    // The save happens inside the document lock. Dirty is cleared afterwards, so
+                    // each call only writes what it changed itself.
+                    if (Dirty && SaveDocument != null)
+                        SaveDocument(XmlDocument);
+
+                    Dirty = false;
                 }
 
                 // The cache is purged even when nothing was removed from the file.
                 if (Cache != null)
                     Cache.PurgeItems(externalIDs, collection, getSerializer);
-
-                // The save happens outside the document lock but inside the collection lock. Dirty
-                // is cleared afterwards, so each call only writes what it changed itself.
-                if (Dirty && SaveDocument != null)
-                    SaveDocument(XmlDocument);
-
-                Dirty = false;
             }
         }
 
@@ -323,8 +325,9 @@ namespace GALVELIA.DataProvider.XmlFile
             {
                 serializer = getSerializer(SerializerKindEnum.CIP4Xml);
                 if (LoggerWrapper(MajorEnum.Trace, MinorEnum.Started, "Started {0}", new object[] { MinorEnum.SaveItems }, serializer.Logger) == false) return;
-                lock (LoadFile())
+                lock (XmlDocuments)
                 {
+                    LoadFile();
                     XElement collectionElement = GetCollectionElement(collection);
                     // Keys compare ignoring case under the current culture, so "A1" and "a1" count
                     // as the same item both when matching file elements and when detecting
@@ -374,6 +377,9 @@ namespace GALVELIA.DataProvider.XmlFile
                     // items, so together they give the number of changes.
                     if (removeList.Count + dictionary.Values.Count > 0)
                         Dirty = true;
+                    if (Dirty && SaveDocument != null)
+                        SaveDocument(XmlDocument);
+                    Dirty = false;
                 }
                 // The cache receives the original sequence, including any duplicates and items
                 // that failed validation. items is enumerated again for the log message, so a
@@ -382,9 +388,6 @@ namespace GALVELIA.DataProvider.XmlFile
                     Cache.SaveItems(items, collection, getSerializer);
 
                 LoggerWrapper(MajorEnum.Information, MinorEnum.SaveItems, "{0} items saved in {1}", new object[] { items.Count(), collection.Name }, serializer.Logger);
-                if (Dirty && SaveDocument != null)
-                    SaveDocument(XmlDocument);
-                Dirty = false;
             }
         }
 

@@ -50,9 +50,9 @@ namespace GALVELIA.RulesEngine
         /// <returns></returns>
         public bool CONTAINSHTML(object op1)
         {
-            // A null value succeeds by definition
+            // A null value holds no html
             if (op1 == null)
-                return true;
+                return false;
 
             // Null passes as "no html", but any non-string operand throws rather than being
             // converted with ToString.

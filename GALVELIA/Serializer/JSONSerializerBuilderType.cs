@@ -363,9 +363,9 @@ namespace GALVELIA.Serializer
 
         private const string CSharpPrivatesVersionLiteral = @"
             if (Values.ContainsKey(""{2}""))
-                objectValue.SetPrivateProperty(""{2}"", {1}Value(Values[""{2}""].ToString(), default({1})));
+                objectValue.SetPrivateProperty(""{0}"", {1}Value(Values[""{2}""].ToString(), default({1})));
             else 
-                objectValue.SetPrivateProperty(""{2}"", previousVersion.{0});
+                objectValue.SetPrivateProperty(""{0}"", previousVersion.{0});
 
 ";
 
@@ -419,7 +419,7 @@ namespace GALVELIA.Serializer
 ";
 
         private const string CSharpDeStreamLiteral = @"            if (StreamSeeds != null && propDoc.Contains(""{1}""))
-                StreamSeeds.Add(propertyPath + "".{1}"", new KeyValuePair<PropertyInfo, object> (typeof({0}).GetProperty(""{1}""), objectValue));
+                StreamSeeds.Add(propertyPath + "".{1}"", new KeyValuePair<PropertyInfo, object> (typeof({0}).GetProperty(""{2}""), objectValue));
 ";
 
         private const string CSharpDeMvCompoundLiteral = @"                objectValue.{0} = GALVELIA.Serializer.{1}.DeSerializeList(versionTimestamp, GetValueFromDoc(""{2}"", propDoc), StreamSeeds, propertyPath + "".{2}"", objectValue.{0});
@@ -1068,7 +1068,7 @@ namespace GALVELIA.Serializer
                 // Stream contents are not in the document; the declaring property and the object
                 // are recorded in StreamSeeds under the property path so the stream can be filled
                 // in later.
-                deSerializeSeedStream.Append(string.Format(CSharpDeStreamLiteral, GetActualType(property.DeclaringType).FullName, GetSerializeAs(property)));
+                deSerializeSeedStream.Append(string.Format(CSharpDeStreamLiteral, GetActualType(property.DeclaringType).FullName, GetSerializeAs(property), property.Name));
             }
             else
             {

@@ -21,6 +21,7 @@ namespace GALVELIA.Tests
         public bool Retired { get; set; }
         [CIP4ItemVersion]
         public long Version { get; set; }
+        [CIP4Property(SerializeAs = "Picture")]
         public Stream Photo { get; set; }
     }
 
@@ -145,6 +146,10 @@ namespace GALVELIA.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, read.ToArray());
             }
             Assert.Null(players.GetViaExternalID(new ExternalIDType("bob")).Photo);
+
+            players.SaveItems(new[] { new Player { Name = "cas", Photo = new MemoryStream(new byte[] { 5 }) }, new Player { Name = "ann", Town = "Brugge", Version = 4, Photo = new MemoryStream(new byte[] { 4 }) } });
+            Assert.Equal("Gent", players.GetViaExternalID(new ExternalIDType("ann")).Town);
+            Assert.Contains(_logged, m => m.Contains("ann has been updated by another user"));
         }
 
         [Fact]
@@ -183,6 +188,8 @@ namespace GALVELIA.Tests
         {
             var lines = LinesOfSavedOrders();
             Assert.Equal(new[] { "o1:ink5", "o1:pen2", "o2:pad1" }, Lines(lines.GetItems(null)));
+            Assert.Equal(new[] { "o1:ink5", "o1:pen2" }, Lines(lines.GetItems(Logical(LogicalOperatorsEnum.AND,
+                Logical(LogicalOperatorsEnum.AND, InOrder("o1"), new BooleanAtomType(true)), new BooleanAtomType(true)))));
 
             lines.SaveItems(new[] { new CIP4SliceType<CartLine, Cart>(new CartLine { Product = "cap", Qty = 3 }, new ExternalIDType("o2"), null) });
             Assert.Equal(new[] { "o2:cap3", "o2:pad1" }, Lines(lines.GetItems(InOrder("o2"))));

@@ -118,6 +118,23 @@ namespace GALVELIA.Tests
         }
 
         [Fact]
+        public void ThreadsSavingToCollectionsOfOneXmlFileLoseNothing()
+        {
+            var connection = (CIP4XmlFileConnectionAttribute)Connection("XmlFile");
+            var threads = new[] { "People", "Others" }.Select(collection => new System.Threading.Thread(() =>
+            {
+                var wrapper = new StrongWrapper<Person>(new CIP4ItemAttribute { Collection = collection }, connection, Log);
+                for (int i = 0; i < 40; i++)
+                    wrapper.SaveItems(new[] { new Person { Name = collection + i } });
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+
+            XDocument file = XDocument.Load(connection.XmlFileName);
+            Assert.Equal(80, file.Descendants(XName.Get("Item", Globals.ciiNS)).Count());
+        }
+
+        [Fact]
         public void AnItemBecomesXmlAndJsonTextAndBack()
         {
             var wrapper = Wrapper("File");

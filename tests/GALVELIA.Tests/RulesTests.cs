@@ -134,6 +134,8 @@ namespace GALVELIA.Tests
             Assert.True(ops.VALIDURI("http://example.com/a"));
             Assert.False(ops.VALIDURI("example.com/a b"));
             Assert.False(ops.HASAVALUE(new int[0]));
+            Assert.True(ops.CONTAINSHTML("a <b>c</b>"));
+            Assert.False(ops.CONTAINSHTML(null));
 
             var each = Test(BooleanOperatorsEnum.GTR, new IntegerAtomType(AtomSourceEnum.namedValue, "each"), new IntegerAtomType(2L));
             var set = new SetAtomType(AtomSourceEnum.parameter, "Sizes");

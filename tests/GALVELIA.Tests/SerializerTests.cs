@@ -54,9 +54,11 @@ namespace GALVELIA.Tests
     {
         [CIP4ExternalID]
         public string Code { get; set; }
+        [CIP4Property(SerializeAs = "Line")]
         public string Row { get; private set; }
         public int Seat { get; private set; }
         public void Place(string row, int seat) { Row = row; Seat = seat; }
+        public CIP4ItemVersionsType Versions { get; set; }
     }
 
     [CIP4Item(Collection = "Shelves")]
@@ -172,6 +174,21 @@ namespace GALVELIA.Tests
             ISerializerType xml = new WrapperSerializerType(SerializerKindEnum.Xml, typeof(Ticket), Location, CIP4ItemAttribute.GetAttribute(typeof(Ticket)), null);
             Ticket back = (Ticket)xml.GetObjectForData(xml.GetDataForObject(ticket));
             Assert.Equal(("B", 7), (back.Row, back.Seat));
+        }
+
+        [Fact]
+        public void APrivateSetterStoredUnderAnotherNameIsRebuiltInThePreviousVersion()
+        {
+            var ticket = new Ticket { Code = "t1" };
+            ticket.Place("B", 7);
+            ISerializerType json = new WrapperSerializerType(SerializerKindEnum.JSon, typeof(Ticket), Location, CIP4ItemAttribute.GetAttribute(typeof(Ticket)), null);
+            Ticket loaded = (Ticket)json.GetObjectForData(json.GetDataForObject(ticket));
+            loaded.Place("C", 8);
+
+            Ticket reloaded = (Ticket)json.GetObjectForData(json.GetDataForObject(loaded));
+            KeyValuePair<long, CIP4ItemVersionType> version = reloaded.Versions.Versions.Single();
+            Ticket previous = (Ticket)json.GetItemVersion(version.Key, reloaded, version.Value.Values);
+            Assert.Equal(("B", 7), (previous.Row, previous.Seat));
         }
 
         [Fact]

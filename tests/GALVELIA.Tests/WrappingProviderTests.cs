@@ -47,6 +47,9 @@ namespace GALVELIA.Tests
             Assert.Equal(new[] { "p5", "p6", "p7" }, Names(wrapper.GetItems(null)));
             Assert.Contains(_logged, m => m.EndsWith(": 7 items saved in People"));
             Assert.Contains(_logged, m => m.EndsWith(": 4 items deleted from People"));
+
+            var broken = Wrapper(new CIP4MultiThreadConnectionAttribute { Target = new CIP4XmlFileConnectionAttribute { XmlFileName = Path.Combine(_folder, "missing", "t.xml") } });
+            Assert.Throws<DirectoryNotFoundException>(() => broken.SaveItems(People("p1")));
         }
 
         [Fact]
@@ -73,6 +76,9 @@ namespace GALVELIA.Tests
             Assert.Equal(new[] { "s2", "s3" }, Names(Wrapper(source).GetItems(null)));
             Assert.Equal(new[] { "s1", "t1", "t2" }, Names(Wrapper(target).GetItems(null)));
             Assert.Equal(new[] { "s1", "s2", "s3", "t1", "t2" }, Names(migrator.GetItems(null)));
+            var toMissing = new CIP4XmlFileConnectionAttribute { XmlFileName = Path.Combine(_folder, "missing", "t.xml") };
+            Assert.Throws<DirectoryNotFoundException>(() => Wrapper(new CIP4MigratorConnectionAttribute { Source = source, Target = toMissing }).SaveItems(People("s3")));
+            Assert.Equal(new[] { "s2", "s3" }, Names(Wrapper(source).GetItems(null)));
 
             migrator.PurgeItems(new[] { new ExternalIDType("s2"), new ExternalIDType("t1") });
             Assert.Equal(new[] { "s1", "s3", "t2" }, Names(migrator.GetItems(null)));
